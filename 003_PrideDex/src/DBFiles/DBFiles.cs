@@ -4,6 +4,7 @@ using System.Xml;
 using System.Text;
 using GpsToolsNET;
 using GpsShapeNET;
+using FileMode = System.IO.FileMode;
 
 namespace DBFiles
 {
@@ -576,9 +577,9 @@ namespace DBFiles
 			PopisSouboruDBF.Rok = (byte) Roky;
 			PopisSouboruDBF.Mesic = (byte) Mesice;
 			PopisSouboruDBF.Den = (byte) Dny;
-			// The header count is the stored record count even when more records than that are
-			// written below for PocetObjektu.
-			PopisSouboruDBF.PocetZaznamu = mujShapeFile.RecordDBFColl.Count;
+			// The header counts the rows written below: PocetObjektu when the stored records are
+			// fewer and there is a last one to repeat, else the stored records.
+			PopisSouboruDBF.PocetZaznamu = (mujShapeFile.RecordDBFColl.Count > 0) ? Math.Max(mujShapeFile.RecordDBFColl.Count, PocetObjektu) : 0;
 			PopisSouboruDBF.DelkaZahlavi = DelkaZahlavi;
 			PopisSouboruDBF.DelkaZaznamu = DelkaZaznamu;
 
@@ -1398,7 +1399,7 @@ namespace DBFiles
 			provider.NumberGroupSeparator = "";
 			string RadStr = Rad.ToString("N", provider);
 
-			if(Grid == Grid.SMerid)
+			if(Grid == Grid.UTM_NORTH)
 			{
 				sw.WriteLine(@"<COORDINATE_SYSTEM><PROJCS><NAME>UTM " + Zone + @" WGS 84</NAME><PROJECTION><NAME>UTM</NAME><PARAMETER><central_meridian>" + RadStr + @"</central_meridian><latitude_of_origin>0</latitude_of_origin><false_easting>500000</false_easting><false_northing>0</false_northing><scale_factor>0.9996</scale_factor></PARAMETER></PROJECTION><GEOGCS><NAME>WGS 84</NAME><DATUM><NAME>WGS_1984</NAME><SPHEROID><NAME>WGS_1984</NAME><SEMIMAJORAXE>6378137</SEMIMAJORAXE><INVERSEFLATTERING>298.257223563</INVERSEFLATTERING></SPHEROID></DATUM><PRIMEM><NAME>Greenwich</NAME><LONGITUDE>0</LONGITUDE></PRIMEM><UNIT>Decimal Degree</UNIT></GEOGCS><UNIT>Meter</UNIT></PROJCS></COORDINATE_SYSTEM>");
 			}
@@ -1439,8 +1440,8 @@ namespace DBFiles
 				Def.DesMist = 0;
 				mujShapeFile.PolDBFDefColl.Add(Def);
 
-				if	(mujShapeFile.shapeFileType == ShapeFileType.Polygon ||
-					mujShapeFile.shapeFileType == ShapeFileType.PolygonZ)
+				if	(mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POLYGON ||
+					mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POLYGON_Z)
 				{
 					Def = new TPolDBFDef();
 					Def.Jmeno = "AREA";
@@ -1456,8 +1457,8 @@ namespace DBFiles
 					Def.DesMist = 3;
 					mujShapeFile.PolDBFDefColl.Add(Def);
 				}
-				else if(mujShapeFile.shapeFileType == ShapeFileType.Point ||
-					mujShapeFile.shapeFileType == ShapeFileType.PointZ)
+				else if(mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POINT ||
+					mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POINT_Z)
 				{
 					Def = new TPolDBFDef();
 					Def.Jmeno = "Y";
@@ -1474,7 +1475,7 @@ namespace DBFiles
 					mujShapeFile.PolDBFDefColl.Add(Def);
 
 					// Z is added only for PointZ, between X and FIXTYPE.
-					if	(mujShapeFile.shapeFileType == ShapeFileType.PointZ)
+					if	(mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POINT_Z)
 					{
 						Def = new TPolDBFDef();
 						Def.Jmeno = "Z";
@@ -1503,8 +1504,8 @@ namespace DBFiles
 				Def.DesMist = 0;
 				mujShapeFile.PolDBFDefColl.Add(Def);
 
-				if	(mujShapeFile.shapeFileType == ShapeFileType.Polygon ||
-					mujShapeFile.shapeFileType == ShapeFileType.PolygonZ)
+				if	(mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POLYGON ||
+					mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POLYGON_Z)
 				{
 					Def = new TPolDBFDef();
 					Def.Jmeno = "AREA";
@@ -1520,8 +1521,8 @@ namespace DBFiles
 					Def.DesMist = 3;
 					mujShapeFile.PolDBFDefColl.Add(Def);
 				}
-				else if(mujShapeFile.shapeFileType == ShapeFileType.Point ||
-					mujShapeFile.shapeFileType == ShapeFileType.PointZ)
+				else if(mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POINT ||
+					mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POINT_Z)
 				{
 					Def = new TPolDBFDef();
 					Def.Jmeno = "Y";
@@ -1537,7 +1538,7 @@ namespace DBFiles
 					Def.DesMist = 3;
 					mujShapeFile.PolDBFDefColl.Add(Def);
 
-					if	(mujShapeFile.shapeFileType == ShapeFileType.PointZ)
+					if	(mujShapeFile.shapeFileType == ShapeFileType.SHAPE_TYPE_POINT_Z)
 					{
 						Def = new TPolDBFDef();
 						Def.Jmeno = "Z";

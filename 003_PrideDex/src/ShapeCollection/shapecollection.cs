@@ -112,8 +112,8 @@ namespace ShapeCollection
         /// <summary>
         /// These defaults apply until a layer sets its own datum, grid and zone.
         /// </summary>
-        public GpsToolsNET.Datum Datum = GpsToolsNET.Datum.WGS84;
-        public GpsToolsNET.Grid Grid = GpsToolsNET.Grid.Latitude;
+        public GpsToolsNET.Datum Datum = GpsToolsNET.Datum.WGS_84;
+        public GpsToolsNET.Grid Grid = GpsToolsNET.Grid.NO_GRID;
         public string Zone = "33N";
 
         private bool disposed = false;

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
+using PrideDex;
 
 
 namespace Tao.Platform.Windows
