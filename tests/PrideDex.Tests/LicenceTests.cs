@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Windows.Forms;
+using Tao.Platform.Windows;
+using Xunit;
+
+namespace PrideDex.Tests
+{
+    public class LicenceTests
+    {
+        [Fact]
+        public void DeviceIdIsTheDevicesUniqueIdForTheProgram()
+        {
+            byte[] id = SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(File.ReadAllText("/etc/machine-id").Trim() + "VelleVan CE"));
+            string expected = string.Join("-", id.Where(b => b != 0).Select(b => b.ToString("X2")));
+            Assert.Equal(expected, Kernel.GetDeviceID(2));
+            Assert.Equal(expected + "-11", Kernel.GetDeviceID(1));
+        }
+
+        /// <summary>
+        /// Answers the Register dialog that the licence check shows, once it is open.
+        /// </summary>
+        private static int CheckAnswering(string licenceFile, string deviceId, string licence, string button)
+        {
+            Timer answer = new Timer();
+            answer.Interval = 50;
+            bool shown = false;
+            answer.Tick += delegate
+            {
+                Register register = Application.OpenForms.OfType<Register>().FirstOrDefault();
+                if (register == null || !register.Visible)
+                    return;
+                answer.Stop();
+                shown = register.laDeviceID.Text.Length > 0;
+                register.textBox1.Text = licence;
+                register.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+            };
+            answer.Start();
+            int result = Kernel.IsLicenceValid(licenceFile, deviceId, "");
+            answer.Dispose();
+            Assert.True(shown);
+            return result;
+        }
+
+        [Fact]
+        public void WithoutLicenceFileRegisterIsShownAndNeitherWrongNumberNorCancelWritesOne()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                string licenceFile = files.PathOf("PrideDex.lic");
+                string deviceId = Kernel.GetDeviceID(2);
+                // The number checked first is the code of the device id's last byte: give another.
+                byte last = Kernel.FromHexToByte(deviceId.Split('-').Last());
+                string wrong = ((byte)(Kernel.GetCode(last) ^ 0xFF)).ToString("X2") + "00";
+
+                Assert.Equal(1, CheckAnswering(licenceFile, deviceId, wrong, "OK"));
+                Assert.False(File.Exists(licenceFile));
+                Assert.Equal(2, CheckAnswering(licenceFile, deviceId, "", "Cancel"));
+                Assert.False(File.Exists(licenceFile));
+            }
+        }
+    }
+}

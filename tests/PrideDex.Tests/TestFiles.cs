@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+// The dialogs and controls share Windows Forms state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PrideDex.Tests
+{
+    /// <summary>
+    /// A fresh folder for one test's files, and the clicks the tests give the dialogs.
+    /// </summary>
+    public sealed class TestFiles : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "pridedex-" + Guid.NewGuid().ToString("N"));
+
+        public TestFiles()
+        {
+            Directory.CreateDirectory(Folder);
+        }
+
+        public string PathOf(string name)
+        {
+            return Path.Combine(Folder, name);
+        }
+
+        public string Write(string name, string text)
+        {
+            File.WriteAllText(PathOf(name), text);
+            return PathOf(name);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
+        }
+
+        /// <summary>
+        /// Raises a control's Click as a tap on it does.
+        /// </summary>
+        public static void Click(Control owner, string fieldName)
+        {
+            Control control = (Control)owner.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+        }
+    }
+}
