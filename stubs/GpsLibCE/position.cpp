@@ -1,0 +1,270 @@
+// Stand-in for the native library GpsLibCE: Position, a point on a datum with its distance,
+// bearing and move on the great circle.
+#include "position.h"
+
+#include <cmath>
+#include <cstdio>
+
+using namespace gpslib;
+
+namespace
+{
+    const double EARTH_RADIUS = 6371000.0;  // metres, of the sphere the great circle runs on
+    const double FEET = 0.3048;             // metres in a foot
+    const double PI = 3.14159265358979323846;
+
+    const int GREAT_CIRCLE = 1;
+    const int GREAT_CIRCLE_RADIANS = 2;
+
+    double Radians(double degrees) { return degrees * PI / 180.0; }
+    double Degrees(double radians) { return radians * 180.0 / PI; }
+
+    // Splits |value| degrees into whole degrees, whole minutes and seconds, rounded to a millionth
+    // of a second so that 16.6 gives 16 36 0 and not 16 35 59.999.
+    void Dms(double value, int16_t &degrees, int16_t &minutes, double &seconds)
+    {
+        double total = std::round(std::fabs(value) * 3600.0 * 1e6) / 1e6;
+        degrees = static_cast<int16_t>(std::floor(total / 3600.0));
+        total -= degrees * 3600.0;
+        minutes = static_cast<int16_t>(std::floor(total / 60.0));
+        seconds = total - minutes * 60.0;
+    }
+
+    std::string Hemisphere(double value, bool latitude)
+    {
+        if (latitude)
+            return value < 0 ? "S" : "N";
+        return value < 0 ? "W" : "E";
+    }
+
+    // The formats of LatitudeString/LongitudeString (in the README): 0 decimal degrees, 1 degrees
+    // and decimal minutes, 2 degrees, minutes and seconds.
+    std::string Format(double value, bool latitude, int16_t format)
+    {
+        char text[64];
+        std::string hemisphere = Hemisphere(value, latitude);
+        double magnitude = std::fabs(value);
+        if (format == 0)
+        {
+            std::snprintf(text, sizeof(text), "%s %.7f\u00B0", hemisphere.c_str(), magnitude);
+        }
+        else if (format == 1)
+        {
+            long long units = std::llround(magnitude * 60.0 * 1e4);  // ten-thousandths of a minute
+            std::snprintf(text, sizeof(text), "%s %lld\u00B0%07.4f'", hemisphere.c_str(),
+                          units / 600000, (units % 600000) / 1e4);
+        }
+        else if (format == 2)
+        {
+            long long units = std::llround(magnitude * 3600.0 * 100.0);  // hundredths of a second
+            std::snprintf(text, sizeof(text), "%s %lld\u00B0%02lld'%05.2f\"", hemisphere.c_str(),
+                          units / 360000, (units / 6000) % 60, (units % 6000) / 100.0);
+        }
+        else
+        {
+            throw Failure{ERR_ARGUMENT, "unknown string format " + std::to_string(format)};
+        }
+        return text;
+    }
+
+    double FromDms(double degrees, double minutes, double seconds, const char16_t *hemisphere, bool latitude)
+    {
+        std::string h = FromUtf16(hemisphere);
+        double sign;
+        if (h == (latitude ? "N" : "E"))
+            sign = 1;
+        else if (h == (latitude ? "S" : "W"))
+            sign = -1;
+        else
+            throw Failure{ERR_ARGUMENT, "bad hemisphere '" + h + "'"};
+        if (degrees < 0 || minutes < 0 || seconds < 0)
+            throw Failure{ERR_ARGUMENT, "negative degrees, minutes or seconds"};
+        return sign * (degrees + minutes / 60.0 + seconds / 3600.0);
+    }
+
+    // The other position in this one's datum.
+    std::shared_ptr<Position> Other(const Position &position, int other)
+    {
+        std::shared_ptr<Position> second = Get<Position>(other);
+        if (second->datum != position.datum)
+            throw Failure{ERR_UNSUPPORTED, "positions on different datums"};
+        return second;
+    }
+
+    // Central angle and initial bearing (radians) from a to b on the sphere.
+    void GreatCircle(const Position &a, const Position &b, double &angle, double &bearing)
+    {
+        double phi1 = Radians(a.latitude), phi2 = Radians(b.latitude);
+        double dLambda = Radians(b.longitude - a.longitude);
+        double h = std::pow(std::sin((phi2 - phi1) / 2), 2) + std::cos(phi1) * std::cos(phi2) * std::pow(std::sin(dLambda / 2), 2);
+        angle = 2 * std::asin(std::sqrt(std::fmin(1.0, h)));
+        bearing = std::atan2(std::sin(dLambda) * std::cos(phi2),
+                             std::cos(phi1) * std::sin(phi2) - std::sin(phi1) * std::cos(phi2) * std::cos(dLambda));
+        bearing = std::fmod(bearing + 2 * PI, 2 * PI);
+    }
+
+    void CheckMethod(int method)
+    {
+        if (method != GREAT_CIRCLE && method != GREAT_CIRCLE_RADIANS)
+            throw Failure{ERR_ARGUMENT, "unknown distance method " + std::to_string(method)};
+    }
+}
+
+namespace gpslib
+{
+    void SetLatitude(Position &position, double degrees)
+    {
+        if (!(std::fabs(degrees) <= 90.0))
+            throw Failure{ERR_ARGUMENT, "latitude out of range"};
+        position.latitude = degrees;
+    }
+
+    void SetLongitude(Position &position, double degrees)
+    {
+        if (!(std::fabs(degrees) <= 180.0))
+            throw Failure{ERR_ARGUMENT, "longitude out of range"};
+        position.longitude = degrees;
+    }
+}
+
+GPS_API int Position_New() { return New<Position>(); }
+GPS_API void Position_Delete(int handle) { Delete(handle); }
+GPS_API int Position_GetErrHandle(int handle) { return handle; }
+
+GPS_API int Position_Copy(int handle)
+{
+    return Call<Position>(handle, 0, [](Position &p) {
+        std::shared_ptr<Position> copy = std::make_shared<Position>(p);
+        copy->errorNumber = ERR_NONE;
+        copy->errorText.clear();
+        return NewHandle(copy);
+    });
+}
+
+GPS_API void Position_GetLatitudeDecDeg(int handle, double *v) { Do<Position>(handle, [&](Position &p) { *v = p.latitude; }); }
+GPS_API void Position_SetLatitudeDecDeg(int handle, double *v) { Do<Position>(handle, [&](Position &p) { SetLatitude(p, *v); }); }
+GPS_API void Position_GetLongitudeDecDeg(int handle, double *v) { Do<Position>(handle, [&](Position &p) { *v = p.longitude; }); }
+GPS_API void Position_SetLongitudeDecDeg(int handle, double *v) { Do<Position>(handle, [&](Position &p) { SetLongitude(p, *v); }); }
+GPS_API void Position_GetLatitudeRads(int handle, double *v) { Do<Position>(handle, [&](Position &p) { *v = Radians(p.latitude); }); }
+GPS_API void Position_SetLatitudeRads(int handle, double *v) { Do<Position>(handle, [&](Position &p) { SetLatitude(p, Degrees(*v)); }); }
+GPS_API void Position_GetLongitudeRads(int handle, double *v) { Do<Position>(handle, [&](Position &p) { *v = Radians(p.longitude); }); }
+GPS_API void Position_SetLongitudeRads(int handle, double *v) { Do<Position>(handle, [&](Position &p) { SetLongitude(p, Degrees(*v)); }); }
+
+GPS_API int16_t Position_GetLatitudeDMS(int handle, int16_t *degrees, int16_t *minutes, double *seconds, char16_t **hemisphere)
+{
+    Do<Position>(handle, [&](Position &p) {
+        Dms(p.latitude, *degrees, *minutes, *seconds);
+        PutBstr(hemisphere, Hemisphere(p.latitude, true));
+    });
+    return 0;
+}
+
+GPS_API int16_t Position_GetLongitudeDMS(int handle, int16_t *degrees, int16_t *minutes, double *seconds, char16_t **hemisphere)
+{
+    Do<Position>(handle, [&](Position &p) {
+        Dms(p.longitude, *degrees, *minutes, *seconds);
+        PutBstr(hemisphere, Hemisphere(p.longitude, false));
+    });
+    return 0;
+}
+
+GPS_API int16_t Position_SetLatitudeDMS(int handle, double *degrees, double *minutes, double *seconds, const char16_t *hemisphere)
+{
+    Do<Position>(handle, [&](Position &p) { SetLatitude(p, FromDms(*degrees, *minutes, *seconds, hemisphere, true)); });
+    return 0;
+}
+
+GPS_API int16_t Position_SetLongitudeDMS(int handle, double *degrees, double *minutes, double *seconds, const char16_t *hemisphere)
+{
+    Do<Position>(handle, [&](Position &p) { SetLongitude(p, FromDms(*degrees, *minutes, *seconds, hemisphere, false)); });
+    return 0;
+}
+
+GPS_API int16_t Position_GetLatitudeString(int handle, char16_t **text, int16_t format)
+{
+    Do<Position>(handle, [&](Position &p) { PutBstr(text, Format(p.latitude, true, format)); });
+    return 0;
+}
+
+GPS_API int16_t Position_GetLongitudeString(int handle, char16_t **text, int16_t format)
+{
+    Do<Position>(handle, [&](Position &p) { PutBstr(text, Format(p.longitude, false, format)); });
+    return 0;
+}
+
+// Altitude format: 0 metres, 1 feet.
+GPS_API void Position_GetAltitude(int handle, int16_t format, double *v)
+{
+    Do<Position>(handle, [&](Position &p) {
+        if (format == 0)
+            *v = p.altitude;
+        else if (format == 1)
+            *v = p.altitude / FEET;
+        else
+            throw Failure{ERR_ARGUMENT, "unknown altitude format " + std::to_string(format)};
+    });
+}
+
+GPS_API void Position_SetAltitude(int handle, double *altitude, int16_t format)
+{
+    Do<Position>(handle, [&](Position &p) {
+        if (format == 0)
+            p.altitude = *altitude;
+        else if (format == 1)
+            p.altitude = *altitude * FEET;
+        else
+            throw Failure{ERR_ARGUMENT, "unknown altitude format " + std::to_string(format)};
+    });
+}
+
+GPS_API int16_t Position_GetDatum(int handle)
+{
+    return Call<Position>(handle, int16_t(0), [](Position &p) { return p.datum; });
+}
+
+GPS_API void Position_SetDatum(int handle, int16_t datum)
+{
+    Do<Position>(handle, [&](Position &p) {
+        if (datum != DATUM_WGS_84)
+            throw Failure{ERR_UNSUPPORTED, "datum " + std::to_string(datum)};
+        p.datum = datum;
+    });
+}
+
+// Method 1: metres on the great circle; 2: the central angle in radians.
+GPS_API void Position_Distance(int handle, int other, int method, double *v)
+{
+    Do<Position>(handle, [&](Position &p) {
+        CheckMethod(method);
+        double angle, bearing;
+        GreatCircle(p, *Other(p, other), angle, bearing);
+        *v = method == GREAT_CIRCLE ? angle * EARTH_RADIUS : angle;
+    });
+}
+
+// Method 1: degrees clockwise from north; 2: the same in radians.
+GPS_API void Position_Bearing(int handle, int other, int method, double *v)
+{
+    Do<Position>(handle, [&](Position &p) {
+        CheckMethod(method);
+        double angle, bearing;
+        GreatCircle(p, *Other(p, other), angle, bearing);
+        *v = method == GREAT_CIRCLE ? Degrees(bearing) : bearing;
+    });
+}
+
+GPS_API void Position_Move(int handle, double *distance, double *bearing, int method)
+{
+    Do<Position>(handle, [&](Position &p) {
+        CheckMethod(method);
+        double angle = method == GREAT_CIRCLE ? *distance / EARTH_RADIUS : *distance;
+        double theta = method == GREAT_CIRCLE ? Radians(*bearing) : *bearing;
+        double phi1 = Radians(p.latitude), lambda1 = Radians(p.longitude);
+        double phi2 = std::asin(std::sin(phi1) * std::cos(angle) + std::cos(phi1) * std::sin(angle) * std::cos(theta));
+        double lambda2 = lambda1 + std::atan2(std::sin(theta) * std::sin(angle) * std::cos(phi1),
+                                              std::cos(angle) - std::sin(phi1) * std::sin(phi2));
+        double longitude = std::fmod(Degrees(lambda2) + 540.0, 360.0) - 180.0;
+        p.latitude = Degrees(phi2);
+        p.longitude = longitude;
+    });
+}
