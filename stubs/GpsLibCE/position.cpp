@@ -1,5 +1,5 @@
-// Stand-in for the native library GpsLibCE: Position, a point on a datum with its distance,
-// bearing and move on the great circle.
+// Stand-in for the native library GpsLibCE: Position, a point on a datum and grid with its
+// distance, bearing and move on the great circle or the grid.
 #include "position.h"
 
 #include <cmath>
@@ -15,6 +15,7 @@ namespace
 
     const int GREAT_CIRCLE = 1;
     const int GREAT_CIRCLE_RADIANS = 2;
+    const int PYTHAGORAS = 3;
 
     double Radians(double degrees) { return degrees * PI / 180.0; }
     double Degrees(double radians) { return radians * 180.0 / PI; }
@@ -82,13 +83,31 @@ namespace
         return sign * (degrees + minutes / 60.0 + seconds / 3600.0);
     }
 
-    // The other position in this one's datum.
-    std::shared_ptr<Position> Other(const Position &position, int other)
+    // The other position's point in this one's datum.
+    Position Other(const Position &position, int other)
     {
-        std::shared_ptr<Position> second = Get<Position>(other);
-        if (second->datum != position.datum)
-            throw Failure{ERR_UNSUPPORTED, "positions on different datums"};
+        Position second = *Get<Position>(other);
+        ToDatum(second, position.datum, position.customDatum, second.latitude, second.longitude);
         return second;
+    }
+
+    // Easting and northing differences from a to b, both on a's grid (Pythagoras).
+    void GridDifference(const Position &a, int other, double &dEasting, double &dNorthing)
+    {
+        Position b = *Get<Position>(other);
+        if (a.grid == GRID_NO_GRID || b.grid == GRID_NO_GRID)
+            throw Failure{ERR_UNSUPPORTED, "Pythagoras needs both positions on a grid"};
+        ToDatum(b, a.datum, a.customDatum, b.latitude, b.longitude);
+        b.datum = a.datum;
+        b.customDatum = a.customDatum;
+        b.grid = a.grid;
+        b.zone = static_cast<int16_t>(Zone(a));
+        b.customGrid = a.customGrid;
+        double e1, n1, e2, n2;
+        ToGrid(a, e1, n1);
+        ToGrid(b, e2, n2);
+        dEasting = e2 - e1;
+        dNorthing = n2 - n1;
     }
 
     // Central angle and initial bearing (radians) from a to b on the sphere.
@@ -105,7 +124,7 @@ namespace
 
     void CheckMethod(int method)
     {
-        if (method != GREAT_CIRCLE && method != GREAT_CIRCLE_RADIANS)
+        if (method != GREAT_CIRCLE && method != GREAT_CIRCLE_RADIANS && method != PYTHAGORAS)
             throw Failure{ERR_ARGUMENT, "unknown distance method " + std::to_string(method)};
     }
 }
@@ -222,33 +241,155 @@ GPS_API int16_t Position_GetDatum(int handle)
     return Call<Position>(handle, int16_t(0), [](Position &p) { return p.datum; });
 }
 
+// Setting the datum converts the point into it.
 GPS_API void Position_SetDatum(int handle, int16_t datum)
 {
     Do<Position>(handle, [&](Position &p) {
-        if (datum != DATUM_WGS_84)
-            throw Failure{ERR_UNSUPPORTED, "datum " + std::to_string(datum)};
+        ToDatum(p, datum, p.customDatum, p.latitude, p.longitude);
         p.datum = datum;
     });
 }
 
-// Method 1: metres on the great circle; 2: the central angle in radians.
+// Setting the grid does not move the point.
+GPS_API int16_t Position_GetGrid(int handle)
+{
+    return Call<Position>(handle, int16_t(0), [](Position &p) { return p.grid; });
+}
+
+GPS_API void Position_SetGrid(int handle, int16_t grid)
+{
+    Do<Position>(handle, [&](Position &p) {
+        CheckGrid(grid);
+        p.grid = grid;
+    });
+}
+
+GPS_API void Position_GetZone(int handle, char16_t **text)
+{
+    Do<Position>(handle, [&](Position &p) {
+        int zone = Zone(p);
+        PutBstr(text, zone == 0 ? "" : std::to_string(zone));
+    });
+}
+
+GPS_API void Position_SetZone(int handle, int16_t zone)
+{
+    Do<Position>(handle, [&](Position &p) {
+        if (zone < 0 || zone > 60)
+            throw Failure{ERR_ARGUMENT, "zone " + std::to_string(zone)};
+        p.zone = zone;
+    });
+}
+
+GPS_API void Position_GetNorthing(int handle, double *v)
+{
+    Do<Position>(handle, [&](Position &p) { double easting; ToGrid(p, easting, *v); });
+}
+
+GPS_API void Position_SetNorthing(int handle, double *v)
+{
+    Do<Position>(handle, [&](Position &p) {
+        double easting, northing;
+        ToGrid(p, easting, northing);
+        FromGrid(p, easting, *v);
+    });
+}
+
+GPS_API void Position_GetEasting(int handle, double *v)
+{
+    Do<Position>(handle, [&](Position &p) { double northing; ToGrid(p, *v, northing); });
+}
+
+GPS_API void Position_SetEasting(int handle, double *v)
+{
+    Do<Position>(handle, [&](Position &p) {
+        double easting, northing;
+        ToGrid(p, easting, northing);
+        FromGrid(p, *v, northing);
+    });
+}
+
+// The custom datum and grid belong to the position: the handles returned name the same objects.
+GPS_API int Position_GetCustomDatum(int handle)
+{
+    return Call<Position>(handle, 0, [](Position &p) { return p.customDatum ? NewHandle(p.customDatum) : 0; });
+}
+
+GPS_API void Position_SetCustomDatum(int handle, int datum)
+{
+    Do<Position>(handle, [&](Position &p) { p.customDatum = datum == 0 ? nullptr : Get<CustomDatum>(datum); });
+}
+
+GPS_API int Position_GetCustomGrid(int handle)
+{
+    return Call<Position>(handle, 0, [](Position &p) { return p.customGrid ? NewHandle(p.customGrid) : 0; });
+}
+
+GPS_API void Position_SetCustomGrid(int handle, int grid)
+{
+    Do<Position>(handle, [&](Position &p) { p.customGrid = grid == 0 ? nullptr : Get<CustomGrid>(grid); });
+}
+
+GPS_API void Position_MakeSameDatum(int handle, int other)
+{
+    Do<Position>(handle, [&](Position &p) {
+        std::shared_ptr<Position> second = Get<Position>(other);
+        ToDatum(p, second->datum, second->customDatum, p.latitude, p.longitude);
+        p.datum = second->datum;
+        p.customDatum = second->customDatum;
+    });
+}
+
+GPS_API void Position_MakeSameGrid(int handle, int other)
+{
+    Do<Position>(handle, [&](Position &p) {
+        std::shared_ptr<Position> second = Get<Position>(other);
+        p.grid = second->grid;
+        p.zone = second->zone;
+        p.customGrid = second->customGrid;
+    });
+}
+
+GPS_API int Position_IsSameDatum(int handle, int other)
+{
+    return Call<Position>(handle, 0, [&](Position &p) { return SameDatum(p, *Get<Position>(other)) ? 1 : 0; });
+}
+
+GPS_API int Position_IsSameGrid(int handle, int other)
+{
+    return Call<Position>(handle, 0, [&](Position &p) { return SameGrid(p, *Get<Position>(other)) ? 1 : 0; });
+}
+
+// Method 1: metres on the great circle; 2: the central angle in radians; 3: metres on the grid.
 GPS_API void Position_Distance(int handle, int other, int method, double *v)
 {
     Do<Position>(handle, [&](Position &p) {
         CheckMethod(method);
         double angle, bearing;
-        GreatCircle(p, *Other(p, other), angle, bearing);
+        if (method == PYTHAGORAS)
+        {
+            GridDifference(p, other, angle, bearing);
+            *v = std::hypot(angle, bearing);
+            return;
+        }
+        GreatCircle(p, Other(p, other), angle, bearing);
         *v = method == GREAT_CIRCLE ? angle * EARTH_RADIUS : angle;
     });
 }
 
-// Method 1: degrees clockwise from north; 2: the same in radians.
+// Method 1: degrees clockwise from north; 2: the same in radians; 3: degrees from grid north.
 GPS_API void Position_Bearing(int handle, int other, int method, double *v)
 {
     Do<Position>(handle, [&](Position &p) {
         CheckMethod(method);
         double angle, bearing;
-        GreatCircle(p, *Other(p, other), angle, bearing);
+        if (method == PYTHAGORAS)
+        {
+            GridDifference(p, other, angle, bearing);
+            *v = std::fmod(Degrees(std::atan2(angle, bearing)) + 360.0, 360.0);
+            return;
+        }
+        GreatCircle(p, Other(p, other), angle, bearing);
         *v = method == GREAT_CIRCLE ? Degrees(bearing) : bearing;
     });
 }
@@ -257,6 +398,13 @@ GPS_API void Position_Move(int handle, double *distance, double *bearing, int me
 {
     Do<Position>(handle, [&](Position &p) {
         CheckMethod(method);
+        if (method == PYTHAGORAS)
+        {
+            double easting, northing;
+            ToGrid(p, easting, northing);
+            FromGrid(p, easting + *distance * std::sin(Radians(*bearing)), northing + *distance * std::cos(Radians(*bearing)));
+            return;
+        }
         double angle = method == GREAT_CIRCLE ? *distance / EARTH_RADIUS : *distance;
         double theta = method == GREAT_CIRCLE ? Radians(*bearing) : *bearing;
         double phi1 = Radians(p.latitude), lambda1 = Radians(p.longitude);
