@@ -62,8 +62,9 @@ namespace gpslib
     template <class T, class R, class F>
     R Call(int handle, R fallback, F body)
     {
-        std::lock_guard<std::recursive_mutex> guard(Lock());
+        // Taken before the lock, so that an object losing its last owner here goes after it.
         std::shared_ptr<T> object = std::dynamic_pointer_cast<T>(Find(handle));
+        std::lock_guard<std::recursive_mutex> guard(Lock());
         if (!object)
             return fallback;
         object->errorNumber = ERR_NONE;
