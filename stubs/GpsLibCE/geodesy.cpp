@@ -143,7 +143,7 @@ namespace
     }
 
     // A projected CRS of the geographic CRS base (a bound CRS stays bound to its shift to WGS 84).
-    PJ *Project(PJ *base, PJ *conversion)
+    PJ *Project(PJ *base, PJ *conversion, const std::string &name)
     {
         PJ_CONTEXT *c = Context();
         PJ *cs = proj_create_cartesian_2D_cs(c, PJ_CART2D_EASTING_NORTHING, nullptr, 0);
@@ -153,7 +153,7 @@ namespace
             PJ *source = proj_get_source_crs(c, base);
             PJ *hub = proj_get_target_crs(c, base);
             PJ *shift = proj_crs_get_coordoperation(c, base);
-            PJ *projected = proj_create_projected_crs(c, "grid", source, conversion, cs);
+            PJ *projected = proj_create_projected_crs(c, name.c_str(), source, conversion, cs);
             result = proj_crs_create_bound_crs(c, projected, hub, shift);
             proj_destroy(source);
             proj_destroy(hub);
@@ -162,7 +162,7 @@ namespace
         }
         else
         {
-            result = proj_create_projected_crs(c, "grid", base, conversion, cs);
+            result = proj_create_projected_crs(c, name.c_str(), base, conversion, cs);
         }
         proj_destroy(cs);
         proj_destroy(conversion);
@@ -233,14 +233,26 @@ namespace
         if (crs == nullptr)
         {
             int zone = Zone(p);
+            PJ *geographic = Crs(base);
+            // Named as EPSG names such grids, so that their ESRI names are found.
+            std::string name = proj_get_name(geographic);
             PJ *conversion;
             if (grid.kind == CUSTOM)
+            {
                 conversion = CustomConversion(*p.customGrid);
+                name += " / custom grid";
+            }
             else if (grid.kind == UTM)
+            {
                 conversion = proj_create_conversion_utm(Context(), zone, grid.south ? 0 : 1);
+                name += " / UTM zone " + std::to_string(zone) + (grid.south ? "S" : "N");
+            }
             else  // 3-degree Gauss-Krueger zones
+            {
                 conversion = proj_create_conversion_transverse_mercator(Context(), 0, 3.0 * zone, 1, zone * 1000000.0 + 500000, 0, "degree", 0.0174532925199433, "metre", 1);
-            crs = Project(Crs(base), conversion);
+                name += " / 3-degree Gauss-Kruger zone " + std::to_string(zone);
+            }
+            crs = Project(geographic, conversion, name);
         }
         return crs;
     }
@@ -341,6 +353,15 @@ namespace gpslib
         if (kind == UTM)
             return std::min(60, static_cast<int>(std::floor((p.longitude + 180.0) / 6.0)) + 1);
         return static_cast<int>(std::floor((p.longitude + 1.5) / 3.0));
+    }
+
+    std::string EsriWkt(const Position &p)
+    {
+        PJ *crs = p.grid == GRID_NO_GRID ? PositionDatum(p) : GridCrs(p);
+        const char *wkt = proj_as_wkt(Context(), crs, PJ_WKT1_ESRI, nullptr);
+        if (wkt == nullptr)
+            throw Failure{ERR_UNSUPPORTED, "the system has no ESRI WKT"};
+        return wkt;
     }
 
     bool SameDatum(const Position &a, const Position &b)

@@ -63,5 +63,7 @@ namespace gpslib
     // The zone the grid is used in (0 for a grid without zones).
     int Zone(const Position &position);
     bool SameDatum(const Position &a, const Position &b);
+    // The system of position (its grid, else its datum) as ESRI WKT.
+    std::string EsriWkt(const Position &position);
     bool SameGrid(const Position &a, const Position &b);
 }
