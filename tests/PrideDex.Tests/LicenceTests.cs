@@ -20,27 +20,17 @@ namespace PrideDex.Tests
             Assert.Equal(expected + "-11", Kernel.GetDeviceID(1));
         }
 
-        /// <summary>
-        /// Answers the Register dialog that the licence check shows, once it is open.
-        /// </summary>
         private static int CheckAnswering(string licenceFile, string deviceId, string licence, string button)
         {
-            Timer answer = new Timer();
-            answer.Interval = 50;
             bool shown = false;
-            answer.Tick += delegate
+            int result;
+            using (TestFiles.Answer<Register>(register =>
             {
-                Register register = Application.OpenForms.OfType<Register>().FirstOrDefault();
-                if (register == null || !register.Visible)
-                    return;
-                answer.Stop();
                 shown = register.laDeviceID.Text.Length > 0;
                 register.textBox1.Text = licence;
-                register.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
-            };
-            answer.Start();
-            int result = Kernel.IsLicenceValid(licenceFile, deviceId, "");
-            answer.Dispose();
+                TestFiles.Press(register, button);
+            }))
+                result = Kernel.IsLicenceValid(licenceFile, deviceId, "");
             Assert.True(shown);
             return result;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -38,11 +39,40 @@ namespace PrideDex.Tests
         }
 
         /// <summary>
+        /// Answers the modal dialog of type T once it is open (for a dialog that a call shows).
+        /// </summary>
+        public static IDisposable Answer<T>(Action<T> answer) where T : Form
+        {
+            Timer timer = new Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                answer(dialog);
+            };
+            timer.Start();
+            return timer;
+        }
+
+        public static void Press(Form dialog, string text)
+        {
+            dialog.Controls.OfType<Button>().First(b => b.Text == text).PerformClick();
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+        }
+
+        /// <summary>
         /// Raises a control's Click as a tap on it does.
         /// </summary>
         public static void Click(Control owner, string fieldName)
         {
-            Control control = (Control)owner.GetType().GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(owner);
+            Control control = Field<Control>(owner, fieldName);
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
         }
     }
