@@ -127,6 +127,24 @@ namespace
         if (method != GREAT_CIRCLE && method != GREAT_CIRCLE_RADIANS && method != PYTHAGORAS)
             throw Failure{ERR_ARGUMENT, "unknown distance method " + std::to_string(method)};
     }
+
+    // Distance and bearing from position to the other one, in the method's units.
+    void Measure(const Position &position, int other, int method, double &distance, double &bearing)
+    {
+        CheckMethod(method);
+        if (method == PYTHAGORAS)
+        {
+            double dEasting, dNorthing;
+            GridDifference(position, other, dEasting, dNorthing);
+            distance = std::hypot(dEasting, dNorthing);
+            bearing = std::fmod(Degrees(std::atan2(dEasting, dNorthing)) + 360.0, 360.0);
+            return;
+        }
+        double angle, radians;
+        GreatCircle(position, Other(position, other), angle, radians);
+        distance = method == GREAT_CIRCLE ? angle * EARTH_RADIUS : angle;
+        bearing = method == GREAT_CIRCLE ? Degrees(radians) : radians;
+    }
 }
 
 namespace gpslib
@@ -363,35 +381,13 @@ GPS_API int Position_IsSameGrid(int handle, int other)
 // Method 1: metres on the great circle; 2: the central angle in radians; 3: metres on the grid.
 GPS_API void Position_Distance(int handle, int other, int method, double *v)
 {
-    Do<Position>(handle, [&](Position &p) {
-        CheckMethod(method);
-        double angle, bearing;
-        if (method == PYTHAGORAS)
-        {
-            GridDifference(p, other, angle, bearing);
-            *v = std::hypot(angle, bearing);
-            return;
-        }
-        GreatCircle(p, Other(p, other), angle, bearing);
-        *v = method == GREAT_CIRCLE ? angle * EARTH_RADIUS : angle;
-    });
+    Do<Position>(handle, [&](Position &p) { double bearing; Measure(p, other, method, *v, bearing); });
 }
 
 // Method 1: degrees clockwise from north; 2: the same in radians; 3: degrees from grid north.
 GPS_API void Position_Bearing(int handle, int other, int method, double *v)
 {
-    Do<Position>(handle, [&](Position &p) {
-        CheckMethod(method);
-        double angle, bearing;
-        if (method == PYTHAGORAS)
-        {
-            GridDifference(p, other, angle, bearing);
-            *v = std::fmod(Degrees(std::atan2(angle, bearing)) + 360.0, 360.0);
-            return;
-        }
-        GreatCircle(p, Other(p, other), angle, bearing);
-        *v = method == GREAT_CIRCLE ? Degrees(bearing) : bearing;
-    });
+    Do<Position>(handle, [&](Position &p) { double distance; Measure(p, other, method, distance, *v); });
 }
 
 GPS_API void Position_Move(int handle, double *distance, double *bearing, int method)

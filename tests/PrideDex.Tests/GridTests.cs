@@ -1,19 +1,12 @@
 using System;
 using GpsToolsNET;
 using Xunit;
+using static PrideDex.Tests.PositionTests;
 
 namespace PrideDex.Tests
 {
     public class GridTests
     {
-        private static Position At(double latitude, double longitude)
-        {
-            Position p = new Position();
-            p.Latitude = latitude;
-            p.Longitude = longitude;
-            return p;
-        }
-
         private static CustomDatum Airy()
         {
             // OSGB 36: Airy 1830 and the EPSG:1314 shift to WGS 84.

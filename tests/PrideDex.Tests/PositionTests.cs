@@ -6,7 +6,7 @@ namespace PrideDex.Tests
 {
     public class PositionTests
     {
-        private static Position At(double latitude, double longitude)
+        public static Position At(double latitude, double longitude)
         {
             Position p = new Position();
             p.Latitude = latitude;
