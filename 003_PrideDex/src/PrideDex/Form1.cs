@@ -213,11 +213,11 @@ namespace PrideDex
                 slots[prns[i] - 1].inSRN = snrs[i] * 100;
                 slots[prns[i] - 1].inUse = used[i] ? 1 : 0;
             }
-            signal1.dwVisibleGPSSat = Shown(signal1.rcGPSSattelite, false);
-            signal1.dwVisibleGlonassSat = Shown(signal1.rcGlonassSattelite, false);
+            signal1.dwVisibleGPSSat = ShownSlots(signal1.rcGPSSattelite, false);
+            signal1.dwVisibleGlonassSat = ShownSlots(signal1.rcGlonassSattelite, false);
             signal1.dwVisibleSat = signal1.dwVisibleGPSSat + signal1.dwVisibleGlonassSat;
-            signal1.dwUsedGPSSat = Shown(signal1.rcGPSSattelite, true);
-            signal1.dwUsedGlonassSat = Shown(signal1.rcGlonassSattelite, true);
+            signal1.dwUsedGPSSat = ShownSlots(signal1.rcGPSSattelite, true);
+            signal1.dwUsedGlonassSat = ShownSlots(signal1.rcGlonassSattelite, true);
             signal1.dwUsedSat = signal1.dwUsedGPSSat + signal1.dwUsedGlonassSat;
             signal1.Invalidate();
         }
@@ -225,7 +225,7 @@ namespace PrideDex
         /// <summary>
         /// The slots Signal shows (those holding their own PRN), or of those the ones used.
         /// </summary>
-        private static int Shown(Signal.TGPSSattelite[] slots, bool used)
+        private static int ShownSlots(Signal.TGPSSattelite[] slots, bool used)
         {
             int n = 0;
             for (int j = 0; j < slots.Length; j++)
