@@ -118,13 +118,16 @@ namespace
         return p;
     }
 
-    double ClosestNode(Shape &s, double x, double y)
+    // The distance to the nearest node (segments false) or segment, whose (first) node becomes
+    // current.
+    double Closest(Shape &s, double x, double y, bool segments)
     {
         double best = std::numeric_limits<double>::infinity();
+        size_t step = segments ? 1 : 0;
         for (size_t i = 0; i < s.parts.size(); ++i)
-            for (size_t j = 0; j < s.parts[i].size(); ++j)
+            for (size_t j = 0; j + step < s.parts[i].size(); ++j)
             {
-                double d = std::hypot(s.parts[i][j].x - x, s.parts[i][j].y - y);
+                double d = SegmentDistance(x, y, s.parts[i][j], s.parts[i][j + step]);
                 if (d < best)
                 {
                     best = d;
@@ -133,26 +136,7 @@ namespace
                 }
             }
         if (std::isinf(best))
-            throw Failure{ERR_ARGUMENT, "the shape has no node"};
-        return best;
-    }
-
-    double ClosestVector(Shape &s, double x, double y)
-    {
-        double best = std::numeric_limits<double>::infinity();
-        for (size_t i = 0; i < s.parts.size(); ++i)
-            for (size_t j = 0; j + 1 < s.parts[i].size(); ++j)
-            {
-                double d = SegmentDistance(x, y, s.parts[i][j], s.parts[i][j + 1]);
-                if (d < best)
-                {
-                    best = d;
-                    s.partIndex = static_cast<int>(i);
-                    s.nodeIndex = static_cast<int>(j);
-                }
-            }
-        if (std::isinf(best))
-            throw Failure{ERR_ARGUMENT, "the shape has no segment"};
+            throw Failure{ERR_ARGUMENT, segments ? "the shape has no segment" : "the shape has no node"};
         return best;
     }
 
@@ -529,7 +513,7 @@ GPS_API int Shape_IsInside2(int handle, int position)
 
 GPS_API void Shape_FindClosestNode(int handle, double *x, double *y, double *v)
 {
-    Do<Shape>(handle, [&](Shape &s) { *v = ClosestNode(s, *x, *y); });
+    Do<Shape>(handle, [&](Shape &s) { *v = Closest(s, *x, *y, false); });
 }
 
 GPS_API void Shape_FindClosestNode2(int handle, int position, double *v)
@@ -537,13 +521,13 @@ GPS_API void Shape_FindClosestNode2(int handle, int position, double *v)
     Do<Shape>(handle, [&](Shape &s) {
         double x, y;
         InSystem(s, *Get<Position>(position), x, y);
-        *v = ClosestNode(s, x, y);
+        *v = Closest(s, x, y, false);
     });
 }
 
 GPS_API void Shape_FindClosestVector(int handle, double *x, double *y, double *v)
 {
-    Do<Shape>(handle, [&](Shape &s) { *v = ClosestVector(s, *x, *y); });
+    Do<Shape>(handle, [&](Shape &s) { *v = Closest(s, *x, *y, true); });
 }
 
 GPS_API void Shape_FindClosestVector2(int handle, int position, double *v)
@@ -551,7 +535,7 @@ GPS_API void Shape_FindClosestVector2(int handle, int position, double *v)
     Do<Shape>(handle, [&](Shape &s) {
         double x, y;
         InSystem(s, *Get<Position>(position), x, y);
-        *v = ClosestVector(s, x, y);
+        *v = Closest(s, x, y, true);
     });
 }
 
