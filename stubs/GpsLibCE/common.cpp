@@ -48,7 +48,7 @@ namespace gpslib
         return handle;
     }
 
-    void DeleteHandle(int handle)
+    void Delete(int handle)
     {
         std::shared_ptr<Object> last;
         {
@@ -67,11 +67,6 @@ namespace gpslib
         std::lock_guard<std::recursive_mutex> guard(Lock());
         auto found = Table().find(handle);
         return found == Table().end() ? nullptr : found->second;
-    }
-
-    void Delete(int handle)
-    {
-        DeleteHandle(handle);
     }
 
     char16_t *Bstr(const std::string &text)

@@ -45,7 +45,7 @@ namespace gpslib
 
     // Handles are ints naming shared objects; several handles may name the same object.
     int NewHandle(std::shared_ptr<Object> object);
-    void DeleteHandle(int handle);
+    void Delete(int handle);
     std::shared_ptr<Object> Find(int handle);
 
     template <class T>
@@ -94,8 +94,6 @@ namespace gpslib
         std::lock_guard<std::recursive_mutex> guard(Lock());
         return NewHandle(std::make_shared<T>());
     }
-
-    void Delete(int handle);
 
     // A BSTR (length-prefixed UTF-16, freed by oleaut32's SysFreeString) of UTF-8 text.
     char16_t *Bstr(const std::string &text);

@@ -529,7 +529,7 @@ namespace
             close(port);
         }
         for (auto &event : events)
-            DeleteHandle(event.second);
+            Delete(event.second);
     }
 }
 

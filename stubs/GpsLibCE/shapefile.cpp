@@ -90,7 +90,7 @@ namespace
 
     void CheckOpen(const ShapeFile &f)
     {
-        if (f.shp == nullptr && !(f.mode == FILE_WRITE))
+        if (f.shp == nullptr && f.mode != FILE_WRITE)
             throw Failure{ERR_FILE, "no shape file is open"};
     }
 
