@@ -1,6 +1,7 @@
 // Stand-in for the Windows CE device API (coredll.dll), which a desktop does not have. Only the
 // functions the program calls are here: KernelIoControl, GetDeviceUniqueID, CryptAcquireContext
-// and CryptGenRandom.
+// and CryptGenRandom. The device id's last byte is never 0x00 or 0x7B, as the licence check
+// would then accept an empty licence number.
 #include <cerrno>
 #include <cstdint>
 #include <cstring>
@@ -77,7 +78,8 @@ extern "C"
     }
 
     // The device's id for one application: the SHA-1 of this machine's id and the application
-    // data, so each application sees its own 20 bytes that stay the same on this machine.
+    // data, so each application sees its own 20 bytes that stay the same on this machine. A last
+    // byte of 0x00 or 0x7B has its high bit set, so no empty licence number can pass.
     int32_t GetDeviceUniqueID(const unsigned char *appData, int32_t appDataLength, int32_t,
                               unsigned char *deviceId, uint32_t *deviceIdLength)
     {
@@ -92,6 +94,8 @@ extern "C"
             return E_FAIL;
 
         Sha1(machineId + std::string(reinterpret_cast<const char *>(appData), appDataLength), deviceId);
+        if (deviceId[DEVICE_ID_LENGTH - 1] == 0x00 || deviceId[DEVICE_ID_LENGTH - 1] == 0x7B)
+            deviceId[DEVICE_ID_LENGTH - 1] ^= 0x80;
         *deviceIdLength = DEVICE_ID_LENGTH;
         return S_OK;
     }

@@ -15,6 +15,9 @@ namespace PrideDex.Tests
         public void DeviceIdIsTheDevicesUniqueIdForTheProgram()
         {
             byte[] id = SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(File.ReadAllText("/etc/machine-id").Trim() + "VelleVan CE"));
+            // A last byte of 0x00 or 0x7B would let an empty licence number pass: the stand-in sets its high bit.
+            if (id[19] == 0x00 || id[19] == 0x7B)
+                id[19] ^= 0x80;
             string expected = string.Join("-", id.Where(b => b != 0).Select(b => b.ToString("X2")));
             Assert.Equal(expected, Kernel.GetDeviceID(2));
             Assert.Equal(expected + "-11", Kernel.GetDeviceID(1));
@@ -36,7 +39,7 @@ namespace PrideDex.Tests
         }
 
         [Fact]
-        public void WithoutLicenceFileRegisterIsShownAndNeitherWrongNumberNorCancelWritesOne()
+        public void WithoutLicenceFileRegisterIsShownAndNeitherWrongNorEmptyNumberNorCancelWritesOne()
         {
             using (TestFiles files = new TestFiles())
             {
@@ -47,6 +50,8 @@ namespace PrideDex.Tests
                 string wrong = ((byte)(Kernel.GetCode(last) ^ 0xFF)).ToString("X2") + "00";
 
                 Assert.Equal(1, CheckAnswering(licenceFile, deviceId, wrong, "OK"));
+                Assert.False(File.Exists(licenceFile));
+                Assert.Equal(1, CheckAnswering(licenceFile, deviceId, "", "OK"));
                 Assert.False(File.Exists(licenceFile));
                 Assert.Equal(2, CheckAnswering(licenceFile, deviceId, "", "Cancel"));
                 Assert.False(File.Exists(licenceFile));
