@@ -363,7 +363,7 @@ GPS_API void Position_MakeSameGrid(int handle, int other)
     Do<Position>(handle, [&](Position &p) {
         std::shared_ptr<Position> second = Get<Position>(other);
         p.grid = second->grid;
-        p.zone = second->zone;
+        p.zone = static_cast<int16_t>(Zone(*second));
         p.customGrid = second->customGrid;
     });
 }

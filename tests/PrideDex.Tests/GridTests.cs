@@ -144,6 +144,17 @@ namespace PrideDex.Tests
         }
 
         [Fact]
+        public void MakeSameGridTakesTheZoneTheOtherPositionIsIn()
+        {
+            Position stockholm = At(59.3293, 18.0686);
+            stockholm.Grid = Grid.UTM_NORTH;
+            Position p = At(10, 10);
+            p.MakeSameGrid(stockholm);
+            Assert.True(p.IsSameGrid(stockholm));
+            Assert.Equal("34", p.Zone);
+        }
+
+        [Fact]
         public void NoGridAndUnsupportedMembersAreErrors()
         {
             Position p = At(40, -100);
