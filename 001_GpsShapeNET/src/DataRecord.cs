@@ -39,6 +39,7 @@ namespace GpsShapeNET
             }
             catch (Exception)
             {
+                GC.SuppressFinalize(this);
                 throw new Exception("GpsLibCE.dll is missing! Visit gpsvendor.example/gpstools for instructions on how to install it.");
             }
 

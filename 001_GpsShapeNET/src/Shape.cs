@@ -150,6 +150,7 @@ namespace GpsShapeNET
             {
                 // The message is the same one every wrapper uses when the first native call fails,
                 // and the original exception is discarded.
+                GC.SuppressFinalize(this);
                 throw new Exception("GpsLibCE.dll is missing! Visit gpsvendor.example/gpstools for instructions on how to install it.");
             }
 

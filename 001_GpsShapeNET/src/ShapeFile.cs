@@ -122,6 +122,7 @@ namespace GpsShapeNET
             {
                 // Any failure of the first native call is reported with this installation message,
                 // including the native library not being found.
+                GC.SuppressFinalize(this);
                 throw new System.Exception("GpsLibCE.dll is missing! Visit gpsvendor.example/gpstools for instructions on how to install it.");
             }
             // The error handle is fetched only after the native object exists. Every later

@@ -87,6 +87,7 @@ namespace GpsToolsNET
             }
             catch (Exception)
             {
+                GC.SuppressFinalize(this);
                 throw new Exception("GpsLibCE.dll is missing! Visit privitix.com/gpstools for instructions on how to install it.");
             }
             m_error = new Error(CustomDatum_GetErrHandle(m_handle));

@@ -89,6 +89,7 @@ namespace GpsToolsNET
             }
             catch (Exception)
             {
+                GC.SuppressFinalize(this);
                 throw new Exception("GpsLibCE.dll is missing! Visit privitix.com/gpstools for instructions on how to install it.");
             }
             m_error = new Error(CustomGrid_GetErrHandle(m_handle));
@@ -292,8 +293,8 @@ namespace GpsToolsNET
                 m_check_err();
                 if (r == 0)
                     return null;
-                // Each read builds a new wrapper around the same native handle. Disposing or
-                // finalizing that wrapper deletes the handle.
+                // Each read gives a new native handle to the grid's datum. Disposing or finalizing
+                // the wrapper deletes that handle only; the grid keeps its datum.
                 return new CustomDatum(r);
             }
             set

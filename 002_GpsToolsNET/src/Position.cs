@@ -179,7 +179,8 @@ namespace GpsToolsNET
          catch(Exception)
          {
             // Any exception from the call is replaced by this one, and the original exception is
-            // not kept.
+            // not kept. There is no handle, so the finalizer must not delete one.
+            GC.SuppressFinalize(this);
             throw new Exception("GpsLibCE.dll is missing! Visit gpslib-vendor.example/gpstools for instructions on how to install it.");
          }
          m_error = new Error(Position_GetErrHandle(m_handle));
@@ -263,11 +264,11 @@ namespace GpsToolsNET
          // Degrees and Minutes come back as whole numbers and Seconds as a fraction. Hemisphere
          // arrives as a native string pointer.
          Position_GetLatitudeDMS(m_handle, ref v1, ref v2, ref v3, ref v4);
+         Hemisphere = Tools.BstrToString(v4);
          m_check_err();
          Degrees = v1;
          Minutes = v2;
          Seconds = v3;
-         Hemisphere = Tools.BstrToString(v4);
       }
 
       public void LongitudeDMS(out Int16 Degrees, out Int16 Minutes, out Double Seconds, out String Hemisphere)
@@ -278,11 +279,11 @@ namespace GpsToolsNET
          Double v3 = 0;
          IntPtr v4 = new IntPtr(0);
          Position_GetLongitudeDMS(m_handle, ref v1, ref v2, ref v3, ref v4);
+         Hemisphere = Tools.BstrToString(v4);
          m_check_err();
          Degrees = v1;
          Minutes = v2;
          Seconds = v3;
-         Hemisphere = Tools.BstrToString(v4);
       }
 
       /// <summary>
