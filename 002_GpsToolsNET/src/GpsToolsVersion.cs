@@ -44,6 +44,7 @@ namespace GpsToolsNET
             }
             catch (Exception)
             {
+                GC.SuppressFinalize(this);
                 throw new Exception("GpsLibCE.dll is missing! Visit privitix.com/gpstools for instructions on how to install it.");
             }
             m_major = m_minor = m_revision = m_build = 0;
@@ -125,7 +126,7 @@ namespace GpsToolsNET
 
         public Version GetVersion()
         {
-            return new Version(m_major, m_minor, m_revision, m_build);
+            return new Version(m_major, m_minor, m_build, m_revision);
         }
 
         // Singleton

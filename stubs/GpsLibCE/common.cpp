@@ -131,8 +131,8 @@ namespace
 
     const int VERSION_MAJOR = 1;
     const int VERSION_MINOR = 0;
-    const int VERSION_REVISION = 0;
-    const int VERSION_BUILD = 1;
+    const int VERSION_REVISION = 1;
+    const int VERSION_BUILD = 0;
 }
 
 GPS_API int Version_New() { return New<Version>(); }
