@@ -193,6 +193,7 @@ namespace GpsToolsNET
 			}
 			catch( Exception)
 			{
+				GC.SuppressFinalize(this);
 				throw new Exception( "GpsLibCE.dll is missing! Visit vendor.example/gpstools for " + 
 				                     "instructions on how to install it." );
 			}
@@ -203,9 +204,11 @@ namespace GpsToolsNET
 			NmeaParser_SetCallbackHWND( m_handle, IntPtr.Zero);
 
 			// Started last so m_handle and m_error exist before the thread first asks for event
-			// data. This is a foreground thread, and its loop ends only when the native call
-			// returns 0 or the parser is disposed.
+			// data. This is a background thread, so a parser that is never disposed does not keep
+			// the process alive; its loop ends when the native call returns 0 or the parser is
+			// disposed.
 			m_dispatch_thread = new Thread( new ThreadStart( m_dispatch_func));
+			m_dispatch_thread.IsBackground = true;
 			m_dispatch_thread.Start();
 		} // constructor
 
@@ -570,7 +573,8 @@ namespace GpsToolsNET
 			} while (!m_disposed);
 
 			// The native parser is deleted here, after the last native event call, rather than in
-			// Dispose.
+			// Dispose. The parser counts as disposed from here on, however the loop ended.
+			m_disposed = true;
 			NmeaParser_Delete( m_handle);
 			m_handle = 0;
 		} // m_dispatch_func
@@ -593,47 +597,55 @@ namespace GpsToolsNET
 		{
 			// Each event handle gets exactly one owner. Either it is wrapped and passed to the
 			// handlers, and the wrapper deletes it when disposed or finalized, or it is deleted at
-			// once when no handler is attached. Types other than the constants below are ignored.
+			// once when no handler is attached. Each handler field is read once, so a handler removed
+			// on another thread meanwhile cannot leave a null delegate to call. Types other than the
+			// constants below are ignored.
 			switch( wrapper.EventType) {
 
 			case EV_GENERIC: // Generic
-				if (m_generic != null)
-					m_generic( new NmeaSentence( wrapper.EventData));
+				GpsToolsNET.Generic generic = m_generic;
+				if (generic != null)
+					generic( new NmeaSentence( wrapper.EventData));
 				else
 					NmeaSentence.NmeaSentence_Delete( wrapper.EventData);
 				break;
 
 			case EV_GPSFIX: // GpsFix
-				if (m_ongpsfix != null)
-					m_ongpsfix( new GpsFix( wrapper.EventData));
+				GpsToolsNET.OnGpsFix ongpsfix = m_ongpsfix;
+				if (ongpsfix != null)
+					ongpsfix( new GpsFix( wrapper.EventData));
 				else
 					GpsFix.GpsFix_Delete( wrapper.EventData);
 				break;
 
 			case EV_SATELLITES: // Satellites
-				if (m_onsatellites != null)
-					m_onsatellites( new Satellites( wrapper.EventData));
+				GpsToolsNET.OnSatellites onsatellites = m_onsatellites;
+				if (onsatellites != null)
+					onsatellites( new Satellites( wrapper.EventData));
 				else
 					Satellites.Satellites_Delete( wrapper.EventData);
 				break;
 
 			case EV_MOVEMENT: // Movement
-				if (m_onmovement != null)
-					m_onmovement( new Movement( wrapper.EventData));
+				GpsToolsNET.OnMovement onmovement = m_onmovement;
+				if (onmovement != null)
+					onmovement( new Movement( wrapper.EventData));
 				else
 					Movement.Movement_Delete( wrapper.EventData);
 				break;
 
 			case EV_QUALITY: // Quality
-				if (m_onquality != null)
-					m_onquality( new Quality( wrapper.EventData));
+				GpsToolsNET.OnQuality onquality = m_onquality;
+				if (onquality != null)
+					onquality( new Quality( wrapper.EventData));
 				else
 					Quality.Quality_Delete( wrapper.EventData);
 				break;
 
 			case EV_COMSTATUS: // ComStatus
-				if (m_oncomstatus != null)
-					m_oncomstatus( new ComStatus( wrapper.EventData));
+				GpsToolsNET.OnComStatus oncomstatus = m_oncomstatus;
+				if (oncomstatus != null)
+					oncomstatus( new ComStatus( wrapper.EventData));
 				else
 					ComStatus.ComStatus_Delete( wrapper.EventData);
 				break;

@@ -271,15 +271,30 @@ namespace PrideDex.Tests
             }
         }
 
+        private static Thread DispatchThread(NmeaParser parser)
+        {
+            return (Thread)typeof(NmeaParser).GetField("m_dispatch_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(parser);
+        }
+
         [Fact]
-        public void DisposeEndsTheDispatchThread()
+        public void DisposeOrADisposedHandlerEndsTheDispatchThread()
         {
             NmeaParser parser = new NmeaParser();
-            Thread dispatch = (Thread)typeof(NmeaParser).GetField("m_dispatch_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(parser);
+            Thread dispatch = DispatchThread(parser);
             Assert.True(dispatch.IsAlive);
+            // A parser that is never disposed must not keep the process alive.
+            Assert.True(dispatch.IsBackground);
             parser.Dispose();
             Assert.True(dispatch.Join(5000));
             Assert.Throws<ObjectDisposedException>(() => parser.Parse(GGA));
+
+            parser = new NmeaParser();
+            dispatch = DispatchThread(parser);
+            parser.OnGpsFix += f => { f.Dispose(); throw new ObjectDisposedException("form"); };
+            parser.Parse(GGA);
+            Assert.True(dispatch.Join(5000));
+            Assert.Throws<ObjectDisposedException>(() => parser.Parse(GGA));
+            parser.Dispose();
         }
 
         [Fact]
