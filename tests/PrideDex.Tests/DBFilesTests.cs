@@ -56,6 +56,16 @@ namespace PrideDex.Tests
                 DB.ReadDB(read, dbf);
                 Assert.Equal(3, read.LoadPocetZaznamu);
                 Assert.Equal(new[] { new[] { "7", "Elm" }, new[] { "7", "Elm" }, new[] { "7", "Elm" } }, Values(read));
+
+                // A name past the 11-byte slot or with a non-ASCII letter still gets its column.
+                ShapeFileF wide = Layer(new[] { "5", "Ash" });
+                wide.PolDBFDefColl.Add(new DB.TPolDBFDef { Jmeno = "N\u00c1ZEV_STROMU", Typ = 'C', CelkMist = 3 });
+                wide.RecordDBFColl[0].Add(new DB.TPolDBF { Hodnota = "x" });
+                DB.SaveDBF(dbf, wide, 1);
+                read = new ShapeFileF();
+                DB.ReadDB(read, dbf);
+                Assert.Equal(new[] { "ID:N4.0", "NAME:C10.0", "N?ZEV_STROM:C3.0" }, Columns(read));
+                Assert.Equal(new[] { new[] { "5", "Ash", "x" } }, Values(read));
             }
         }
 
@@ -142,6 +152,8 @@ namespace PrideDex.Tests
             "<ValuesDef><ValueDef><Value Value=\"oak\"/></ValueDef><ValueDef><Value Value=\"elm\"/></ValueDef></ValuesDef></ColumnDef>" +
             "<ColumnDef Name=\"HEIGHT\" Type=\"3\"><IntervalsDef><IntervalDef><LeftValue Value=\"1\"/><RightValue Value=\"90\"/></IntervalDef></IntervalsDef></ColumnDef>" +
             "<ColumnDef Name=\"OK\" Type=\"11\"/></TableDef>" +
+            "<TableDef Name=\"rocks\"><ColumnDef Name=\"ROCK\" Type=\"3\"/></TableDef>" +
+            "<TableDef Description=\"\" Name=\"pits\"><ColumnDef Name=\"PIT\" Type=\"3\"/></TableDef>" +
             "<TableDef Name=\"wells\" Description=\"Wells\"><ColumnDef Name=\"DEPTH\" Type=\"5\"/></TableDef>" +
             "</ProjectDef></Project>";
 
@@ -154,7 +166,10 @@ namespace PrideDex.Tests
                 string shp = files.PathOf("layer.shp");
                 ComboBox combo = new ComboBox();
                 DB.LoadTableDefs(shp, combo.Items);
-                Assert.Equal(new object[] { "trees", "Wells" }, combo.Items.Cast<object>());
+                Assert.Equal(new object[] { "trees", "rocks", "pits", "Wells" }, combo.Items.Cast<object>());
+                ShapeFileF well = new ShapeFileF();
+                DB.CreateDBByTemplate(shp, 3 + combo.Items.IndexOf("Wells"), well);
+                Assert.Equal(new[] { "DEPTH:N20.8" }, Columns(well));
 
                 ShapeFileF layer = new ShapeFileF();
                 DB.CreateDBByTemplate(shp, 3, layer);

@@ -591,15 +591,14 @@ namespace DBFiles
 			{
 				try
 				{
-					for(j = 0; j < mujShapeFile.PolDBFDefColl[i].Jmeno.Length; j++)
+					// Names are cut to the 11-byte slot, and a non-ASCII character becomes '?', so
+					// every column the header counts gets its descriptor.
+					byte[] Jmeno = Encoding.ASCII.GetBytes(mujShapeFile.PolDBFDefColl[i].Jmeno);
+					for(j = 0; j < Jmeno.Length && j < 11; j++)
 					{
-						// Names are copied byte for byte into the 11-byte slot; a name longer than
-						// 11 characters or with a non-ASCII character throws and the whole field
-						// descriptor is silently left out, while its width still counts in the
-						// header length.
-						PopisPol.JmenoPolozky[j] = (byte) Convert.ToSByte(mujShapeFile.PolDBFDefColl[i].Jmeno[j]);
+						PopisPol.JmenoPolozky[j] = Jmeno[j];
 					}
-					for(j = mujShapeFile.PolDBFDefColl[i].Jmeno.Length; j < 11; j++)
+					for(j = Math.Min(Jmeno.Length, 11); j < 11; j++)
 					{
 						PopisPol.JmenoPolozky[j] = 0;
 					}
@@ -759,9 +758,7 @@ namespace DBFiles
 				doc.Load(TableDefname);				
 				if	(doc.HasChildNodes)
 				{
-					// Only the document's first node is checked, so an XML declaration before
-					// Project makes the file be ignored.
-					XmlNode ProjectNode = doc.FirstChild;
+					XmlNode ProjectNode = doc.DocumentElement;
 					if	(ProjectNode != null && ProjectNode.Name == "Project")
 					{
 						if	(ProjectNode.ChildNodes.Count > 0)
@@ -781,23 +778,21 @@ namespace DBFiles
 												XmlNode TableDefNode = ProjectDefNode.ChildNodes[i];
 
 												string Jmeno = "";
+												string Popis = "";
 												for(int j = 0; j < TableDefNode.Attributes.Count; j++)
 												{
 													switch(TableDefNode.Attributes[j].Name)
 													{
-														// Name is used as fallback only if the Name
-														// attribute comes before Description in the element.
 														case "Name":
 															Jmeno = TableDefNode.Attributes[j].InnerText;
 															break;
 														case "Description":
-															if	(TableDefNode.Attributes[j].InnerText != "")
-																Items.Add(TableDefNode.Attributes[j].InnerText);
-															else if(Jmeno != "")
-																Items.Add(Jmeno);
+															Popis = TableDefNode.Attributes[j].InnerText;
 															break;
 													}
 												}
+												// One entry for every template LoadTableDef counts.
+												Items.Add((Popis != "") ? Popis : Jmeno);
 											}
 										}
 									}
@@ -826,7 +821,7 @@ namespace DBFiles
 				doc.Load(TableDefname);				
 				if	(doc.HasChildNodes)
 				{
-					XmlNode ProjectNode = doc.FirstChild;
+					XmlNode ProjectNode = doc.DocumentElement;
 					if	(ProjectNode != null && ProjectNode.Name == "Project")
 					{
 						if	(ProjectNode.ChildNodes.Count > 0)
@@ -1088,7 +1083,7 @@ namespace DBFiles
 				doc.Load(TableDefname);				
 				if	(doc.HasChildNodes)
 				{
-					XmlNode ProjectNode = doc.FirstChild;
+					XmlNode ProjectNode = doc.DocumentElement;
 					if	(ProjectNode != null && ProjectNode.Name == "Project")
 					{
 						if	(ProjectNode.ChildNodes.Count > 0)
