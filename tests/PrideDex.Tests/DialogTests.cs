@@ -20,7 +20,7 @@ namespace PrideDex.Tests
             {
                 string lng = files.Write("PrideDex.lng",
                     "fColorText = \"Barva\"\nfColorbuOKText = \"Ano\"\nflabelText = \"Popis\"\n" +
-                    "fnavpointText = \"Bod\"\nregisterText = \"Registrace\"\n\nunknownKey = \"x\"\n");
+                    "fnavpointText = \"Bod\"\nregisterText = \"Registrace\"\n\nunknownKey = \"x\"\nfColorbuCancelText = X\n");
                 ShapeFileF layer = new ShapeFileF();
 
                 fColor color = new fColor();
@@ -37,6 +37,9 @@ namespace PrideDex.Tests
                     new[] { color.Text, cursor.Text, label.Text, navPoint.Text, register.Text });
                 Assert.Equal(new[] { "Ano", "Ano", "Ano", "Ano", "Ano" },
                     new Form[] { color, cursor, label, navPoint, register }.Select(f => ButtonText(f, 0)));
+                // A one-letter value without quotes is taken as it stands.
+                Assert.Equal(new[] { "X", "X", "X", "X", "X" },
+                    new Form[] { color, cursor, label, navPoint, register }.Select(f => ButtonText(f, 1)));
 
                 fColor defaults = new fColor();
                 defaults.Start(files.PathOf("missing.lng"));
@@ -64,6 +67,16 @@ namespace PrideDex.Tests
             line.Start("");
             TestFiles.Click(line, "BuColor");
             Assert.Equal(new short[] { 128, 128, 128 }, new[] { line.ButtonColorR, line.ButtonColorG, line.ButtonColorB });
+
+            // Colours that are not in the palette start again at its first colour.
+            fColor other = new fColor();
+            other.Area = true;
+            other.ButtonColorR = other.BorderColorR = 1;
+            other.Start("");
+            TestFiles.Click(other, "BuColor");
+            TestFiles.Click(other, "BuBorder");
+            Assert.Equal(new short[] { 128, 128, 128, 128, 128, 128 }, new[] { other.ButtonColorR, other.ButtonColorG, other.ButtonColorB,
+                other.BorderColorR, other.BorderColorG, other.BorderColorB });
         }
 
         [Fact]

@@ -78,11 +78,9 @@ namespace PrideDex
                                 if (i == 1)
                                 {
                                     ssss = part.Trim();
-                                    // Drops the first two and the last character of the untrimmed
-                                    // part, so a line must look like key = "text": " \"OK\"" gives
-                                    // "OK". A value part shorter than three characters makes
-                                    // Substring throw.
-                                    ssss = part.Substring(2, part.Length - 3);
+                                    // Drops the quotes around the value, so a line looks like
+                                    // key = "text": " \"OK\"" gives "OK".
+                                    ssss = ssss.Trim('"');
                                     if (sss == "fnavpointlabel1Text") { fnavpointlabel1Text = ssss; }
                                     else if (sss == "fnavpointlabel2Text") { fnavpointlabel2Text = ssss; }
                                     else if (sss == "fnavpointlabel3Text") { fnavpointlabel3Text = ssss; }

@@ -93,13 +93,9 @@ namespace PrideDex
                             else if (i == 1)
                             {
                                 VarValue = s2;
-                                // The value is cut from the untrimmed piece by dropping two
-                                // leading characters and the last one, so the file must read name
-                                // = "value" with one space before the quote. For registerText =
-                                // "Register" the piece is ' "Register"' (11 characters), and
-                                // Substring(2, 8) gives Register. A value piece shorter than three
-                                // characters throws ArgumentOutOfRangeException.
-                                VarValue = s1.Substring(2, s1.Length - 3);
+                                // The quotes around the value are dropped: for registerText =
+                                // "Register" the piece is ' "Register"', which gives Register.
+                                VarValue = VarValue.Trim('"');
                                 if (VarName == "registerlabel1Text")
                                 {
                                     this.registerlabel1Text = VarValue;

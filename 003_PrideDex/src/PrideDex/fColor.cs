@@ -73,11 +73,9 @@ namespace PrideDex
 								if (u == 1)
 								{
 									value = s.Trim();
-									// Takes the untrimmed token and drops its first two characters
-									// and its last character. With key = "OK" the token is `
-									// "OK"`, which gives OK. A token shorter than 3 characters
-									// throws here.
-									value = s.Substring(2, s.Length-3);
+									// Drops the quotes around the value: with key = "OK" the token
+									// is ` "OK"`, which gives OK.
+									value = value.Trim('"');
 									if (key == "fColorlaColorText") { fColorlaColorText = value; }
 									else if (key == "fColorlaBorderText") { fColorlaBorderText = value; }
 									else if (key == "fColorbuOKText") { fColorbuOKText = value; }
@@ -143,7 +141,7 @@ namespace PrideDex
 		}
 
 		/// <summary>
-		/// Maps RGB to a palette entry. An RGB not in the table gives index 12 with Black, so the
+		/// Maps RGB to a palette entry. An RGB not in the table gives index -1 with Black, so the
 		/// next click starts again at index 0.
 		/// </summary>
 		private Color GetColorByRGB(short R, short G, short B, out int Index)
@@ -212,7 +210,7 @@ namespace PrideDex
 			}
 			else
 			{
-				Index = 12;
+				Index = -1;
 				return Color.Black;
 			}
 		}

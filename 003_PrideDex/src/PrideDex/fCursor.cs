@@ -73,10 +73,9 @@ namespace PrideDex
 							else if (TeilCnt == 1)
 							{
 								CmdText = Teil.Trim();
-								// Drops the first two characters and the last one of the raw,
-								// untrimmed part, so a line written as name = "text" yields text.
-								// A value shorter than three characters throws here.
-								CmdText = Teil.Substring(2, Teil.Length - 3);
+								// Drops the quotes around the value, so a line written as
+								// name = "text" yields text.
+								CmdText = CmdText.Trim('"');
 
 								//Here we assign our labels the needed variable...
 								if (Cmd == nameof(fColorlaColorText))

@@ -83,11 +83,9 @@ namespace PrideDex
                                 if (i == 1)
                                 {
                                     ssss = part.Trim();
-                                    // Drops the first two and the last character of the untrimmed
-                                    // part, which fits key = "text": " \"Area\"" (7 chars) gives
-                                    // "Area". A value part shorter than three characters makes
-                                    // Substring throw.
-                                    ssss = part.Substring(2, part.Length - 3);
+                                    // Drops the quotes around the value, which fits key = "text":
+                                    // " \"Area\"" gives "Area".
+                                    ssss = ssss.Trim('"');
                                     if (sss == "flabelcheckBox1Text"){flabelcheckBox1Text = ssss;}
                                     else if (sss == "flabelcheckBox2Text") { flabelcheckBox2Text = ssss; }
                                     else if (sss == "fColorbuOKText") { fColorbuOKText = ssss; }
