@@ -290,8 +290,11 @@ namespace PrideDex.Tests
 
             parser = new NmeaParser();
             dispatch = DispatchThread(parser);
-            parser.OnGpsFix += f => { f.Dispose(); throw new ObjectDisposedException("form"); };
+            // The handler throws once Parse is back, as a closed form's Invoke does.
+            ManualResetEvent parsed = new ManualResetEvent(false);
+            parser.OnGpsFix += f => { f.Dispose(); parsed.WaitOne(); throw new ObjectDisposedException("form"); };
             parser.Parse(GGA);
+            parsed.Set();
             Assert.True(dispatch.Join(5000));
             Assert.Throws<ObjectDisposedException>(() => parser.Parse(GGA));
             parser.Dispose();
