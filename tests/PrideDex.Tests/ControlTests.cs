@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Windows.Forms;
 using Xunit;
 
 namespace PrideDex.Tests
@@ -16,25 +17,72 @@ namespace PrideDex.Tests
         }
 
         [Fact]
-        public void CompassPaintsHeadingAndCourse()
+        public void CompassPaintsHeadingAndCourseWhereverItIsPlaced()
         {
-            Compass.Compass compass = new Compass.Compass();
-            compass.Size = new Size(200, 220);
-            compass.NavColor = Color.Blue;
-            compass.Azimut = 45;
-            compass.DrawCourse = true;
-            compass.Course = 100;
-            compass.Dist = "1.2 km";
-            Bitmap bitmap = new Bitmap(200, 220);
-            compass.DrawToBitmap(bitmap, new Rectangle(0, 0, 200, 220));
-            Assert.True(Count(bitmap, Color.Red) > 10);
-            Assert.True(Count(bitmap, Color.Blue) > 10);
+            int[] red = new int[2], blue = new int[2];
+            Point[] places = { Point.Empty, new Point(30, 40) };
+            for (int i = 0; i < places.Length; i++)
+            {
+                Compass.Compass compass = new Compass.Compass();
+                compass.Location = places[i];
+                compass.Size = new Size(200, 220);
+                compass.NavColor = Color.Blue;
+                compass.Azimut = 45;
+                compass.DrawCourse = true;
+                compass.Course = 100;
+                compass.Dist = "1.2 km";
+                Bitmap bitmap = new Bitmap(200, 220);
+                compass.DrawToBitmap(bitmap, new Rectangle(0, 0, 200, 220));
+                red[i] = Count(bitmap, Color.Red);
+                blue[i] = Count(bitmap, Color.Blue);
+            }
+            Assert.True(red[0] > 10);
+            Assert.True(blue[0] > 10);
+            Assert.Equal(red[0], red[1]);
+            Assert.Equal(blue[0], blue[1]);
         }
 
         [Fact]
-        public void SignalPaintsABarPerSatellite()
+        public void CompassDrawsTheCourseOnTheScreenWhenNavigationStarts()
+        {
+            using (Form form = new Form())
+            {
+                Compass.Compass compass = new Compass.Compass();
+                compass.Size = new Size(200, 220);
+                compass.NavColor = Color.Blue;
+                form.ClientSize = compass.Size;
+                form.Controls.Add(compass);
+                form.StartPosition = FormStartPosition.Manual;
+                form.Location = new Point(10, 10);
+                compass.Azimut = 45;
+                form.Show();
+                // Every pending paint is done before navigation starts, so only DrawNavigation draws.
+                for (int i = 0; i < 20; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(10);
+                }
+                compass.DrawCourse = true;
+                compass.Course = 100;
+                compass.Dist = "1.2 km";
+                compass.DrawNavigation();
+                Bitmap screen = new Bitmap(200, 220);
+                using (Graphics g = Graphics.FromImage(screen))
+                    g.CopyFromScreen(compass.PointToScreen(Point.Empty), Point.Empty, screen.Size);
+                Assert.True(Count(screen, Color.Blue) > 10);
+            }
+        }
+
+        [Fact]
+        public void SignalPaintsABarPerSatelliteWhereverItIsPlaced()
+        {
+            Assert.Equal(SignalBlue(Point.Empty), SignalBlue(new Point(0, 40)));
+        }
+
+        private static int SignalBlue(Point location)
         {
             Signal.Signal signal = new Signal.Signal();
+            signal.Location = location;
             signal.Size = new Size(240, 120);
             signal.UseColor = Color.Blue;
             int[] prns = { 3, 17, 22 };
@@ -50,6 +98,7 @@ namespace PrideDex.Tests
             signal.DrawToBitmap(bitmap, new Rectangle(0, 0, 240, 120));
             Assert.True(Count(bitmap, Color.Blue) > 100);
             Assert.True(Count(bitmap, Color.Red) > 10);
+            return Count(bitmap, Color.Blue);
         }
     }
 }

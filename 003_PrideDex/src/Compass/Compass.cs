@@ -216,14 +216,14 @@ namespace Compass
                 {
                     // Same inset as in PaintSelf. The needle must land exactly on the ring drawn
                     // there, so these numbers must stay in step.
-                    Rectangle bounds = new Rectangle(this.Left, this.Top, this.ClientSize.Width, this.ClientSize.Height);
+                    Rectangle bounds = new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height);
                     bounds.X = bounds.Left + 3;
                     bounds.Y = bounds.Top + 13;
                     bounds.Width = bounds.Width - 26;
                     bounds.Height = bounds.Height - 26;
 
-                    // The integer sum is halved before 0.5 is taken off. For example, with Left 0
-                    // and a width of 200 the box runs from 3 to 177, so CenterX is 89.5.
+                    // The integer sum is halved before 0.5 is taken off. For example, with a width
+                    // of 200 the box runs from 3 to 177, so CenterX is 89.5.
                     double CenterX = (bounds.Left + bounds.Right) / 2 - 0.5;
                     double CenterY = (bounds.Top + bounds.Bottom) / 2 - 0.5;
                     double Radius = (bounds.Right - bounds.Left) / 2;
@@ -269,6 +269,7 @@ namespace Compass
                     bounds.Width = 1 + 2 * pR;
                     bounds.Height = 1 + 2 * pR;
                     mGraphics.DrawEllipse(pDirection, bounds);
+                    mGraphics.Dispose();
                 }
                 else
                 {
@@ -277,21 +278,24 @@ namespace Compass
                     Graphics mGraphics = this.CreateGraphics();
                     mGraphics.Clear(backgroundColor);
                     this.PaintSelf(mGraphics);
+                    mGraphics.Dispose();
                 }
             }
         }
 
         /// <summary>
         /// Draws the course mark and the distance text over the fixed-north dial. It also paints
-        /// over the previous course mark in the background color.
+        /// over the previous course mark in the background color. A turning dial is rebuilt.
         /// </summary>
         public void DrawNavigation()
         {
-            // All three conditions must hold. Setting DrawCourse to true also sets fFixMode to
-            // false.
+            // Setting DrawCourse to true also sets fFixMode to false, and the turning dial draws
+            // the course and distance as it is rebuilt.
+            if ((DrawCourse == true) && (course >= 0) && (fFixMode == false))
+                DrawAzimut();
             if ((DrawCourse == true) && (course >= 0) && (fFixMode == true))
             {
-                Rectangle bounds = new Rectangle(this.Left, this.Top, this.ClientSize.Width, this.ClientSize.Height);
+                Rectangle bounds = new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height);
                 bounds.X = bounds.Left + 3;
                 bounds.Y = bounds.Top + 13;
                 bounds.Width = bounds.Width - 26;
@@ -330,6 +334,7 @@ namespace Compass
                 // The distance text is drawn at the center. PaintSelf instead centers it
                 // horizontally below the center.
                 mGraphics.DrawString(dist, f, new SolidBrush(numbersColor), cX, cY);
+                mGraphics.Dispose();
             }
         }
 
@@ -344,7 +349,7 @@ namespace Compass
             TotalArcAccCount = fArcMultiplier * fArcAccCount;
             DashsStep = 2 * Math.PI / TotalArcAccCount;
 
-            Rectangle bounds = new Rectangle(this.Left, this.Top, this.ClientSize.Width, this.ClientSize.Height);
+            Rectangle bounds = new Rectangle(0, 0, this.ClientSize.Width, this.ClientSize.Height);
 
             bounds.X = bounds.Left + 3;
             bounds.Y = bounds.Top + 13;

@@ -499,6 +499,7 @@ namespace PrideDex
                 this.Text = value;
                 Graphics g = this.CreateGraphics();
                 SizeF s = g.MeasureString(this.Text, this.Font);
+                g.Dispose();
                 if (s.Width != this.Width)
                 {
                     this.Width = (int)s.Width + 4;
@@ -513,20 +514,23 @@ namespace PrideDex
             {
                 // Draws in an 8-point bold font of the same family, whatever size the Font
                 // property has.
-                Font font = new Font(this.Font.Name, 8, FontStyle.Bold);
-                e.Graphics.DrawString(this.Text, font, new SolidBrush(this.ForeColor), 2, 0);
+                using (Font font = new Font(this.Font.Name, 8, FontStyle.Bold))
+                using (SolidBrush brush = new SolidBrush(this.ForeColor))
+                    e.Graphics.DrawString(this.Text, font, brush, 2, 0);
             }
 
             base.OnPaint(e);
         }
         protected override void OnPaintBackground(PaintEventArgs e)
         {
-            e.Graphics.FillRectangle(new SolidBrush(this.BackColor), 0, 0, this.Width, this.Height);
+            using (SolidBrush brush = new SolidBrush(this.BackColor))
+                e.Graphics.FillRectangle(brush, 0, 0, this.Width, this.Height);
             if(this.DrawRect == true) 
             {
                 // The width and height are reduced by 1 so that the right and bottom edges of the
                 // frame fall inside the control.
-                e.Graphics.DrawRectangle(new Pen(this.ForeColor), 0, 0, this.Width - 1, this.Height - 1);
+                using (Pen pen = new Pen(this.ForeColor))
+                    e.Graphics.DrawRectangle(pen, 0, 0, this.Width - 1, this.Height - 1);
             }
         }
     }//class

@@ -427,7 +427,7 @@ namespace Signal
         /// </summary>
         public void PaintSelf(bool clear, System.Drawing.Graphics gr)
         {
-            System.Drawing.Rectangle rcSrc = new Rectangle(Left, Top, ClientSize.Width, ClientSize.Height);
+            System.Drawing.Rectangle rcSrc = new Rectangle(0, 0, ClientSize.Width, ClientSize.Height);
 
             rcSrc.X = 3;
             rcSrc.Y = rcSrc.Top + 3;
