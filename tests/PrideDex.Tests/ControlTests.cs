@@ -57,11 +57,7 @@ namespace PrideDex.Tests
                 compass.Azimut = 45;
                 form.Show();
                 // Every pending paint is done before navigation starts, so only DrawNavigation draws.
-                for (int i = 0; i < 20; i++)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(10);
-                }
+                TestFiles.WaitUntil(() => false, 200);
                 compass.DrawCourse = true;
                 compass.Course = 100;
                 compass.Dist = "1.2 km";

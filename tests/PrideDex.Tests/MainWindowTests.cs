@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using GpsShapeNET;
 using GpsToolsNET;
@@ -37,17 +35,6 @@ namespace PrideDex.Tests
             return TestFiles.Field<StatusBar>(form, "statusBar1").Text;
         }
 
-        private static bool WaitUntil(Func<bool> done)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 10000)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
-
         [Fact]
         public void EventsFromThePortReachCompassAndSignal()
         {
@@ -67,7 +54,7 @@ namespace PrideDex.Tests
 
                 Compass.Compass compass = TestFiles.Field<Compass.Compass>(form, "compass1");
                 Signal.Signal signal = TestFiles.Field<Signal.Signal>(form, "signal1");
-                Assert.True(WaitUntil(() => compass.Azimut == 45 && signal.dwVisibleSat == 8 && compass.Course >= 0));
+                Assert.True(TestFiles.WaitUntil(() => compass.Azimut == 45 && signal.dwVisibleSat == 8 && compass.Course >= 0, 10000));
                 Assert.Equal(6, signal.dwUsedSat);
                 Assert.Equal(new[] { 13, 4600, 1 }, new[] { signal.rcGPSSattelite[12].inPRN, signal.rcGPSSattelite[12].inSRN, signal.rcGPSSattelite[12].inUse });
                 Assert.Equal(0, signal.rcGPSSattelite[8].inUse);
@@ -77,7 +64,7 @@ namespace PrideDex.Tests
 
                 // Glonass satellites take the slots of their own kind.
                 TestFiles.Field<NmeaParser>(form, "m_parser").Parse("$GLGSV,1,1,02,70,30,100,40,71,20,200,30");
-                Assert.True(WaitUntil(() => signal.rcGlonassSattelite[69].inPRN == 70 && signal.dwVisibleGlonassSat == 2));
+                Assert.True(TestFiles.WaitUntil(() => signal.rcGlonassSattelite[69].inPRN == 70 && signal.dwVisibleGlonassSat == 2, 10000));
                 Assert.Equal(3000, signal.rcGlonassSattelite[70].inSRN);
                 form.Close();
             }

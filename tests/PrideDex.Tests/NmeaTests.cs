@@ -24,17 +24,6 @@ namespace PrideDex.Tests
         public const string GLL = "$GPGLL,4916.45,N,12311.12,W,225444,A*31";
         public const string GGA2 = "$GPGGA,123520.50,4807.040,N,01131.010,E,1,08,0.9,545.6,M,46.9,M,,*6A";
 
-        private static bool WaitUntil(Func<bool> done, int milliseconds = 5000)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < milliseconds)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
-
         [Fact]
         public void ReceiverLogGivesFixMovementQualityAndSatellites()
         {
@@ -150,7 +139,7 @@ namespace PrideDex.Tests
                 foreach (string sentence in new[] { GGA, RMC, GSA, GSV1, GSV2 })
                     parser.Parse(sentence);
                 string[] expected = { "Generic GPGGA", "Generic GPGSV", "GpsFix 1", "Movement 84.4", "Quality 2.5", "Satellites 8", "ComStatus True" };
-                Assert.True(WaitUntil(() => { lock (seen) return Array.TrueForAll(expected, seen.Contains); }));
+                Assert.True(TestFiles.WaitUntil(() => { lock (seen) return Array.TrueForAll(expected, seen.Contains); }));
             }
 
             using (Form form = new Form())
@@ -161,9 +150,9 @@ namespace PrideDex.Tests
                 parser.Parent = form;
                 parser.OnGpsFix += f => { handlerThread = Thread.CurrentThread.ManagedThreadId; f.Dispose(); };
                 parser.Parse(GGA);
-                Assert.True(WaitUntil(() => handlerThread != 0));
+                Assert.True(TestFiles.WaitUntil(() => handlerThread != 0));
                 Assert.Equal(uiThread, handlerThread);
-                WaitUntil(() => false, 300);
+                TestFiles.WaitUntil(() => false, 300);
             }
         }
 
@@ -182,8 +171,8 @@ namespace PrideDex.Tests
                 parser.Parse(GGA);
                 parser.Parse(GGA2);
                 parser.Parse(RMC);
-                Assert.True(WaitUntil(() => generic == 3));
-                WaitUntil(() => false, 300);
+                Assert.True(TestFiles.WaitUntil(() => generic == 3));
+                TestFiles.WaitUntil(() => false, 300);
                 Assert.Equal(1, fixes);
             }
         }
@@ -264,9 +253,9 @@ namespace PrideDex.Tests
                 Environment.SetEnvironmentVariable("GPSLIBCE_COM6", files.Write("walk.nmea", GGA + "\n"));
                 parser.ComPort = 6;
                 parser.PortEnabled = true;
-                Assert.True(WaitUntil(() => { lock (statuses) return statuses.Count >= 3; }));
+                Assert.True(TestFiles.WaitUntil(() => { lock (statuses) return statuses.Count >= 3; }));
                 parser.PortEnabled = false;
-                Assert.True(WaitUntil(() => { lock (statuses) return statuses.Count >= 4; }));
+                Assert.True(TestFiles.WaitUntil(() => { lock (statuses) return statuses.Count >= 4; }));
                 Assert.Equal(new[] { "6 False False", "6 True False", "6 True True", "6 True True" }, statuses.GetRange(0, 4));
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -36,6 +37,20 @@ namespace PrideDex.Tests
         public void Dispose()
         {
             Directory.Delete(Folder, true);
+        }
+
+        /// <summary>
+        /// Runs the window messages until done holds or the time is up, and tells whether it holds.
+        /// </summary>
+        public static bool WaitUntil(Func<bool> done, int milliseconds = 5000)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < milliseconds)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+            return done();
         }
 
         /// <summary>
