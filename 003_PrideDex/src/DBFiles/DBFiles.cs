@@ -285,7 +285,7 @@ namespace DBFiles
 			if(File.Exists(DBFName) == true)
 			{
 				FileStream DBFile = new FileStream(DBFName, FileMode.Open);
-				BinaryReader DBFileBinannyR = new BinaryReader(DBFile);
+				BinaryReader DBFileReader = new BinaryReader(DBFile);
 
 				try
 				{
@@ -295,15 +295,15 @@ namespace DBFiles
 					TPopisPol PopisPol = new TPopisPol();
 					PopisPol.Start();
 
-					PopisSouboruDBF.ReadFromStream(DBFileBinannyR);
+					PopisSouboruDBF.ReadFromStream(DBFileReader);
 					Encoding ASCIIcp = Encoding.ASCII;
 
 					// Field descriptors follow the 32-byte file header until the 0x0D terminator;
 					// PeekChar looks ahead without consuming it, so the terminator is read
 					// separately after the loop.
-					while(DBFileBinannyR.PeekChar() != EndHeader)
+					while(DBFileReader.PeekChar() != EndHeader)
 					{	
-						PopisPol.ReadFromStream(DBFileBinannyR);
+						PopisPol.ReadFromStream(DBFileReader);
 
 						TPolDBFDef temp = new TPolDBFDef();
 						temp.Jmeno = ASCIIcp.GetString(PopisPol.JmenoPolozky, 0, PopisPol.JmenoPolozky.Length);
@@ -318,13 +318,13 @@ namespace DBFiles
 						mShapeFile.PolDBFDefColl.Add(temp);
 					}
 
-					DBFileBinannyR.ReadByte(); // Read the 0D
+					DBFileReader.ReadByte(); // Read the 0D
 					mShapeFile.LoadPocetZaznamu = PopisSouboruDBF.PocetZaznamu;
 					mShapeFile.LoadDelkaZaznamu = PopisSouboruDBF.DelkaZaznamu;
 					for(i = 0; i < PopisSouboruDBF.PocetZaznamu; i++)
 					{
 						byte ByteValue = 0;
-						ByteValue = DBFileBinannyR.ReadByte();
+						ByteValue = DBFileReader.ReadByte();
 						// A 0x1A byte where a record should start marks end of data, so fewer
 						// records may be read than PocetZaznamu declares.
 						if	(ByteValue == EndFile)
@@ -335,27 +335,25 @@ namespace DBFiles
 							// is skipped so the stream stays aligned on the next record.
 							// DelkaZaznamu includes this flag byte, hence the minus one; Math.Max
 							// keeps a zero length from asking for a negative count.
-							DBFileBinannyR.ReadBytes(Math.Max(0, PopisSouboruDBF.DelkaZaznamu - 1));
+							DBFileReader.ReadBytes(Math.Max(0, PopisSouboruDBF.DelkaZaznamu - 1));
 							continue;
 						}
 
 						TPolDBFColl PolDBFColl;
-						Encoding UnicodeEn;
 						PolDBFColl = new TPolDBFColl();
-						UnicodeEn = Encoding.Unicode;
 						string tempStr;
 						for(int j = 0; j < mShapeFile.PolDBFDefColl.Count; j++)
 						{
 							TPolDBF PolDBF = new TPolDBF();
-							byte[] Bools11Byte;
+							byte[] FieldBytes;
 							// Values are read positionally by each column's CelkMist, so the
 							// column order and widths in PolDBFDefColl must match the file exactly
 							// or every later field shifts.
-							Bools11Byte = DBFileBinannyR.ReadBytes(mShapeFile.PolDBFDefColl[j].CelkMist);
+							FieldBytes = DBFileReader.ReadBytes(mShapeFile.PolDBFDefColl[j].CelkMist);
 							StringBuilder tempStr1 = new StringBuilder();
 							int i1;
-							for(i1 = 0; i1 < Bools11Byte.Length; i1++)
-								tempStr1.Append(Convert.ToChar(Bools11Byte[i1]));
+							for(i1 = 0; i1 < FieldBytes.Length; i1++)
+								tempStr1.Append(Convert.ToChar(FieldBytes[i1]));
 							tempStr = tempStr1.ToString();
 							PolDBF.Hodnota = tempStr.Trim();
 							PolDBFColl.Add(PolDBF);
@@ -366,7 +364,7 @@ namespace DBFiles
 				}
 				finally
 				{
-					DBFileBinannyR.Close();
+					DBFileReader.Close();
 				}
 			}
 		}
@@ -381,9 +379,7 @@ namespace DBFiles
 				for(int i = mShapeFile.RecordDBFColl.Count; i < PocetObj; i++)
 				{
 					TPolDBFColl PolDBFColl;
-					Encoding UnicodeEn;
 					PolDBFColl = new TPolDBFColl();
-					UnicodeEn = Encoding.UTF8;
 					for(int j = 0; j < mShapeFile.PolDBFDefColl.Count; j++)
 					{
 						TPolDBF PolDBF = new TPolDBF();
@@ -408,7 +404,7 @@ namespace DBFiles
 			if(File.Exists(DBFName) == true)
 			{
 				FileStream DBFile = new FileStream(DBFName, FileMode.Open);
-				BinaryReader DBFileBinannyR = new BinaryReader(DBFile);
+				BinaryReader DBFileReader = new BinaryReader(DBFile);
 
 				try
 				{
@@ -420,12 +416,12 @@ namespace DBFiles
 					TPopisPol PopisPol = new TPopisPol();
 					PopisPol.Start();
 
-					PopisSouboruDBF.ReadFromStream(DBFileBinannyR);
+					PopisSouboruDBF.ReadFromStream(DBFileReader);
 					// Field descriptors are read and discarded just to move the stream past the
 					// header.
-					while(DBFileBinannyR.PeekChar() != EndHeader)
-						PopisPol.ReadFromStream(DBFileBinannyR);
-					DBFileBinannyR.ReadByte();
+					while(DBFileReader.PeekChar() != EndHeader)
+						PopisPol.ReadFromStream(DBFileReader);
+					DBFileReader.ReadByte();
 
 					// Relies on LoadPocetZaznamu, LoadDelkaZaznamu and PolDBFDefColl having been
 					// filled by ReadDBStruct on the same file; the descriptors are only skipped
@@ -433,29 +429,27 @@ namespace DBFiles
 					for(i = 0; i < mShapeFile.LoadPocetZaznamu; i++)
 					{
 						byte ByteValue = 0;
-						ByteValue = DBFileBinannyR.ReadByte();
+						ByteValue = DBFileReader.ReadByte();
 						if	(ByteValue == EndFile)
 							break;
 						if	(ByteValue == 0x2A)
 						{
-							DBFileBinannyR.ReadBytes(Math.Max(0, mShapeFile.LoadDelkaZaznamu - 1));
+							DBFileReader.ReadBytes(Math.Max(0, mShapeFile.LoadDelkaZaznamu - 1));
 							continue;
 						}
 
 						TPolDBFColl PolDBFColl;
-						Encoding UnicodeEn;
 						PolDBFColl = new TPolDBFColl();
-						UnicodeEn = Encoding.Unicode;
 						string tempStr;
 						for(int j = 0; j < mShapeFile.PolDBFDefColl.Count; j++)
 						{
 							TPolDBF PolDBF = new TPolDBF();
-							byte[] Bools11Byte;
-							Bools11Byte = DBFileBinannyR.ReadBytes(mShapeFile.PolDBFDefColl[j].CelkMist);
+							byte[] FieldBytes;
+							FieldBytes = DBFileReader.ReadBytes(mShapeFile.PolDBFDefColl[j].CelkMist);
 							StringBuilder tempStr1 = new StringBuilder();
 							int i1;
-							for(i1 = 0; i1 < Bools11Byte.Length; i1++)
-								tempStr1.Append(Convert.ToChar(Bools11Byte[i1]));
+							for(i1 = 0; i1 < FieldBytes.Length; i1++)
+								tempStr1.Append(Convert.ToChar(FieldBytes[i1]));
 							tempStr = tempStr1.ToString();
 							PolDBF.Hodnota = tempStr.Trim();
 							PolDBFColl.Add(PolDBF);
@@ -465,7 +459,7 @@ namespace DBFiles
 				}
 				finally
 				{
-					DBFileBinannyR.Close();
+					DBFileReader.Close();
 				}
 			}
 
@@ -493,7 +487,7 @@ namespace DBFiles
 			if(File.Exists(DBFName) == true)
 			{
 				FileStream DBFile = new FileStream(DBFName, FileMode.Open);
-				BinaryReader DBFileBinannyR = new BinaryReader(DBFile);
+				BinaryReader DBFileReader = new BinaryReader(DBFile);
 
 				try
 				{
@@ -502,12 +496,12 @@ namespace DBFiles
 					TPopisPol PopisPol = new TPopisPol();
 					PopisPol.Start();
 
-					PopisSouboruDBF.ReadFromStream(DBFileBinannyR);
+					PopisSouboruDBF.ReadFromStream(DBFileReader);
 					Encoding ASCIIcp = Encoding.ASCII;
 
-					while(DBFileBinannyR.PeekChar() != EndHeader)
+					while(DBFileReader.PeekChar() != EndHeader)
 					{	
-						PopisPol.ReadFromStream(DBFileBinannyR);
+						PopisPol.ReadFromStream(DBFileReader);
 
 						TPolDBFDef temp = new TPolDBFDef();
 						temp.Jmeno = ASCIIcp.GetString(PopisPol.JmenoPolozky, 0, PopisPol.JmenoPolozky.Length);
@@ -525,7 +519,7 @@ namespace DBFiles
 				}
 				finally
 				{
-					DBFileBinannyR.Close();
+					DBFileReader.Close();
 				}			
 			}				
 		}
@@ -616,7 +610,7 @@ namespace DBFiles
 
 			}
 
-			DBFile.Write((byte) EndHeader);
+			DBFile.Write(EndHeader);
 
 			int PocetZapisu;
 			// Writes at least PocetObjektu records; missing ones repeat the last stored record so
@@ -686,7 +680,7 @@ namespace DBFiles
 								{
 									try
 									{
-										DBFile.Write((byte)CharSpace);
+										DBFile.Write(CharSpace);
 									}
 									catch
 									{
@@ -712,7 +706,7 @@ namespace DBFiles
 								{
 									try
 									{
-										DBFile.Write((byte)CharSpace);
+										DBFile.Write(CharSpace);
 									}
 									catch
 									{
@@ -730,7 +724,7 @@ namespace DBFiles
 
 			}
 			// 0x1A after the last record marks end of file, matching what the readers stop on.
-			DBFile.Write((byte) EndFile);
+			DBFile.Write(EndFile);
 
 			DBFile.Flush();
 			DBFile.Close();
@@ -1385,7 +1379,7 @@ namespace DBFiles
 			// degrees, about 0.261799387799359 radians.
 			int ZoneInt = Convert.ToInt32(Zone.Trim());
 			ZoneInt = ((ZoneInt - 31) * 6) + 3;
-			double Rad = (((double) ZoneInt) / 180.0d)*3.1415926535897931d;
+			double Rad = (ZoneInt / 180.0d)*Math.PI;
 			// A fixed en-US format with a dot separator, no grouping and 15 decimals keeps the
 			// number readable regardless of the device's culture.
 			System.Globalization.NumberFormatInfo provider = new System.Globalization.CultureInfo("en-US", false).NumberFormat;
