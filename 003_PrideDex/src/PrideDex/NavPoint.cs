@@ -55,15 +55,14 @@ namespace PrideDex
             if (File.Exists(FileName))
             {
                 StreamReader sr = File.OpenText(FileName);
-                string s;
-                while ((s = sr.ReadLine()) != null)
+                string read;
+                while ((read = sr.ReadLine()) != null)
                 {
-                    string ss;
-                    string sss = "";
-                    string ssss = "";
-                    ss = s.Trim();
-                    string sssss = ss;
-                    string[] parts = sssss.Split('=');
+                    string line;
+                    string key = "";
+                    string value = "";
+                    line = read.Trim();
+                    string[] parts = line.Split('=');
                     int i;
                     i = 0;
                     foreach (string part in parts)
@@ -72,21 +71,21 @@ namespace PrideDex
                         {
                             if (i == 0)
                             {
-                                sss = part.Trim();
+                                key = part.Trim();
                             }
                             else
                                 if (i == 1)
                                 {
-                                    ssss = part.Trim();
+                                    value = part.Trim();
                                     // Drops the quotes around the value, so a line looks like
                                     // key = "text": " \"OK\"" gives "OK".
-                                    ssss = ssss.Trim('"');
-                                    if (sss == "fnavpointlabel1Text") { fnavpointlabel1Text = ssss; }
-                                    else if (sss == "fnavpointlabel2Text") { fnavpointlabel2Text = ssss; }
-                                    else if (sss == "fnavpointlabel3Text") { fnavpointlabel3Text = ssss; }
-                                    else if (sss == "fColorbuOKText") { fColorbuOKText = ssss; }
-                                    else if (sss == "fColorbuCancelText") { fColorbuCancelText = ssss; }
-                                    else if (sss == "fnavpointText") { fnavpointText = ssss; }
+                                    value = value.Trim('"');
+                                    if (key == "fnavpointlabel1Text") { fnavpointlabel1Text = value; }
+                                    else if (key == "fnavpointlabel2Text") { fnavpointlabel2Text = value; }
+                                    else if (key == "fnavpointlabel3Text") { fnavpointlabel3Text = value; }
+                                    else if (key == "fColorbuOKText") { fColorbuOKText = value; }
+                                    else if (key == "fColorbuCancelText") { fColorbuCancelText = value; }
+                                    else if (key == "fnavpointText") { fnavpointText = value; }
                                 }
                             i++;
                         }

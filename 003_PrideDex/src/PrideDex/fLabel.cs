@@ -58,15 +58,14 @@ namespace PrideDex
             if (File.Exists(FileName))
             {
                 StreamReader sr = File.OpenText(FileName);
-                string s;
-                while ((s = sr.ReadLine()) != null)
+                string read;
+                while ((read = sr.ReadLine()) != null)
                 {
-                    string ss;
-                    string sss = "";
-                    string ssss = "";
-                    ss = s.Trim();
-                    string sssss = ss;
-                    string[] parts = sssss.Split('=');
+                    string line;
+                    string key = "";
+                    string value = "";
+                    line = read.Trim();
+                    string[] parts = line.Split('=');
                     int i;
                     i = 0;
                     foreach (string part in parts)
@@ -77,22 +76,22 @@ namespace PrideDex
                         {
                             if (i == 0)
                             {
-                                sss = part.Trim();
+                                key = part.Trim();
                             }
                             else
                                 if (i == 1)
                                 {
-                                    ssss = part.Trim();
+                                    value = part.Trim();
                                     // Drops the quotes around the value, which fits key = "text":
                                     // " \"Area\"" gives "Area".
-                                    ssss = ssss.Trim('"');
-                                    if (sss == "flabelcheckBox1Text"){flabelcheckBox1Text = ssss;}
-                                    else if (sss == "flabelcheckBox2Text") { flabelcheckBox2Text = ssss; }
-                                    else if (sss == "fColorbuOKText") { fColorbuOKText = ssss; }
-                                    else if (sss == "fColorbuCancelText") { fColorbuCancelText = ssss; }
-                                    else if (sss == "flabelText") { flabelText = ssss; }
-                                    else if (sss == "Form1radioButton01Text") { Form1radioButton01Text = ssss; }
-                                    else if (sss == "flabelcheckBox3Text") { flabelcheckBox3Text = ssss; }
+                                    value = value.Trim('"');
+                                    if (key == "flabelcheckBox1Text"){flabelcheckBox1Text = value;}
+                                    else if (key == "flabelcheckBox2Text") { flabelcheckBox2Text = value; }
+                                    else if (key == "fColorbuOKText") { fColorbuOKText = value; }
+                                    else if (key == "fColorbuCancelText") { fColorbuCancelText = value; }
+                                    else if (key == "flabelText") { flabelText = value; }
+                                    else if (key == "Form1radioButton01Text") { Form1radioButton01Text = value; }
+                                    else if (key == "flabelcheckBox3Text") { flabelcheckBox3Text = value; }
                                 }
                             i++;
                         }
