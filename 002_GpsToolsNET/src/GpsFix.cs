@@ -129,22 +129,22 @@ namespace GpsToolsNET
                     // DateTime throws ArgumentOutOfRangeException if any native field is outside
                     // its range, such as month 0 or hour 24.
                     return new DateTime(
-                        (int)y,
-                        (int)GpsFix_GetMonth(m_handle),
-                        (int)GpsFix_GetDay(m_handle),
-                        (int)GpsFix_GetHour(m_handle),
-                        (int)GpsFix_GetMinute(m_handle),
-                        (int)GpsFix_GetSecond(m_handle),
-                        (int)GpsFix_GetMilliSecond(m_handle));
+                        y,
+                        GpsFix_GetMonth(m_handle),
+                        GpsFix_GetDay(m_handle),
+                        GpsFix_GetHour(m_handle),
+                        GpsFix_GetMinute(m_handle),
+                        GpsFix_GetSecond(m_handle),
+                        GpsFix_GetMilliSecond(m_handle));
                 }
                 return new DateTime(
                     1,
                     1,
                     1,
-                    (int)GpsFix_GetHour(m_handle),
-                    (int)GpsFix_GetMinute(m_handle),
-                    (int)GpsFix_GetSecond(m_handle),
-                    (int)GpsFix_GetMilliSecond(m_handle));
+                    GpsFix_GetHour(m_handle),
+                    GpsFix_GetMinute(m_handle),
+                    GpsFix_GetSecond(m_handle),
+                    GpsFix_GetMilliSecond(m_handle));
             }
         }
 

@@ -229,7 +229,6 @@ namespace Compass
                     double Radius = (bounds.Right - bounds.Left) / 2;
                     int cX = (int)Math.Round(CenterX);
                     int cY = (int)Math.Round(CenterY);
-                    double r = Math.Round(Radius);
 
                     int pR = 3;
                     Graphics mGraphics = this.CreateGraphics();
@@ -306,7 +305,6 @@ namespace Compass
                 double Radius = (bounds.Right - bounds.Left) / 2;
                 int cX = (int)Math.Round(CenterX);
                 int cY = (int)Math.Round(CenterY);
-                double r = Math.Round(Radius);
 
                 Graphics mGraphics = this.CreateGraphics();
 
@@ -362,7 +360,6 @@ namespace Compass
             double Radius = (bounds.Right - bounds.Left) / 2;
             int cX = (int)Math.Round(CenterX);
             int cY = (int)Math.Round(CenterY);
-            double r = Math.Round(Radius);
 
             if (fFixMode)
             {

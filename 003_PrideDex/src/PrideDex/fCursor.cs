@@ -450,7 +450,7 @@ namespace PrideDex
 		{
 			// Steps through cursor types 0, 1 and 2 and then wraps back to 0.
 			this.CursorType++;
-			if (this.CursorType == (short)3)
+			if (this.CursorType == 3)
 			{
 				this.CursorType = 0;
 			}

@@ -8,8 +8,7 @@ namespace Signal
     public class NumSatellites
     {
         /// <summary>
-        /// This is the size of both satellite arrays and the bound of every loop over them. The
-        /// arrays are sized with the literal 140, so change both together.
+        /// This is the size of both satellite arrays and the bound of every loop over them.
         /// </summary>
         public const int MaxNumSatellites = 140;
     };
@@ -30,8 +29,8 @@ namespace Signal
         /// Slot j stands for the satellite whose inPRN is j + 1. Slots holding any other inPRN are
         /// not drawn.
         /// </summary>
-        public TGPSSattelite[] rcGlonassSattelite = new TGPSSattelite[140];
-        public TGPSSattelite[] rcGPSSattelite = new TGPSSattelite[140];
+        public TGPSSattelite[] rcGlonassSattelite = new TGPSSattelite[NumSatellites.MaxNumSatellites];
+        public TGPSSattelite[] rcGPSSattelite = new TGPSSattelite[NumSatellites.MaxNumSatellites];
 
         private int cSigDSPLeftSpace = 3;
 
