@@ -583,7 +583,7 @@ namespace GpsToolsNET
 		internal void OnMessage( Microsoft.WindowsCE.Forms.Message msg)
 		{
 			// Here the event type arrives in WParam and the data handle in LParam.
-			if (msg.Msg == 1125 /*COM_EVENTPOSTED*/)
+			if (msg.Msg == CBWin.WM_GPSTOOLS_EV)
 			{
 				CallbackWrapper c = new CallbackWrapper( this);
 				c.EventType = (int)msg.WParam;
