@@ -289,15 +289,15 @@ namespace PrideDex.Tests
             {
                 using (StreamWriter writer = new StreamWriter(files.PathOf("out.dxf")))
                 {
-                    DxtOut.DxtOut.writeHead(0, 0, 10, 10, writer);
-                    DxtOut.DxtOut.WriteBegSection(writer);
+                    DxfOut.DxfOut.writeHead(0, 0, 10, 10, writer);
+                    DxfOut.DxfOut.WriteBegSection(writer);
                     Shape point = Rings(new double[] { 1234.5, 6.25 });
                     point.Z = 12.3456;
-                    DxtOut.DxtOut.WritePnt(writer, point);
+                    DxfOut.DxfOut.WritePnt(writer, point);
                     Shape line = Rings(new double[] { 0, 0, 4, 3 });
                     line.PartIndex = 0;
-                    DxtOut.DxtOut.WriteLin(writer, line);
-                    DxtOut.DxtOut.WriteEnd(writer);
+                    DxfOut.DxfOut.WriteLin(writer, line);
+                    DxfOut.DxfOut.WriteEnd(writer);
                 }
                 string[] lines = File.ReadAllLines(files.PathOf("out.dxf")).Select(l => l.Trim()).ToArray();
                 int pointAt = Array.IndexOf(lines, "POINT");

@@ -1,6 +1,6 @@
-namespace DxtOut {
+namespace DxfOut {
     //--------------------------------------------------------------------------
-    public sealed class DxtOut {
+    public sealed class DxfOut {
         //----------------------------------------------------------------------
         static System.Globalization.NumberFormatInfo nfi;
         static System.Globalization.NumberFormatInfo nfiZ;

@@ -365,23 +365,23 @@ namespace PrideDex
             try
             {
                 file.Open(m_layer.LayearName, GpsShapeNET.FileMode.FILE_READ);
-                DxtOut.DxtOut.writeHead(m_layer.MinX, m_layer.MinY, m_layer.MaxX, m_layer.MaxY, writer);
-                DxtOut.DxtOut.WriteBegSection(writer);
+                DxfOut.DxfOut.writeHead(m_layer.MinX, m_layer.MinY, m_layer.MaxX, m_layer.MaxY, writer);
+                DxfOut.DxfOut.WriteBegSection(writer);
                 Shape shape;
                 while ((shape = file.Read()) != null)
                 {
                     if (shape.PartCount > 0)
                     {
                         if (IsPoint(m_layer.shapeFileType))
-                            DxtOut.DxtOut.WritePnt(writer, shape);
+                            DxfOut.DxfOut.WritePnt(writer, shape);
                         else if (IsPolygon(m_layer.shapeFileType))
-                            DxtOut.DxtOut.WritePlg(writer, shape);
+                            DxfOut.DxfOut.WritePlg(writer, shape);
                         else
-                            DxtOut.DxtOut.WriteLin(writer, shape);
+                            DxfOut.DxfOut.WriteLin(writer, shape);
                     }
                     shape.Dispose();
                 }
-                DxtOut.DxtOut.WriteEnd(writer);
+                DxfOut.DxfOut.WriteEnd(writer);
                 file.Close();
                 Say("DXF exported.");
             }
